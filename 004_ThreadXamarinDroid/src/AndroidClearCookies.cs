@@ -1,5 +1,8 @@
 using Android.Webkit;
 using Thread.Xamarin.Interfaces;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Thread.Xamarin.Droid.AndroidClearCookies))]
 
 namespace Thread.Xamarin.Droid {
   public class AndroidClearCookies : IClearCookies {

@@ -1,6 +1,9 @@
 using Binding.Intercom.Android;
 using Binding.Intercom.Android.Identity;
 using Thread.Xamarin.Interfaces;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Thread.Xamarin.Droid.AndroidIntercom))]
 
 namespace Thread.Xamarin.Droid {
   public class AndroidIntercom : IIntercom {

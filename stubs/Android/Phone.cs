@@ -48,6 +48,8 @@ namespace Android.App
                 return;
             }
 
+            // The phone's documents folder, where the app keeps its database, always exists.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
             _mainThread = new System.Threading.Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(MainContext);

@@ -22,7 +22,7 @@ namespace Thread.Xamarin.Controls
                 if (object.Equals(Invoke, value)) return;
 
                 SetValue(InvokeProperty, value);
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Invoke));
             }
         }
 

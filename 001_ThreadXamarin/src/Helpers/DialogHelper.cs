@@ -12,7 +12,7 @@ namespace Thread.Xamarin.Helpers
     /// Forwards every call to the nested static class, so instances share no state and the
     /// UI-thread marshalling lives in one place.
     /// </summary>
-    public class DialogHelper : IDialogHelper
+    public class DialogHelper : IDialogHelper, Interfaces.IDialogHelper
     {
         public void Alert(AlertConfig config)
         {

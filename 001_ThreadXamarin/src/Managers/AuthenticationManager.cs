@@ -9,6 +9,7 @@ using Thread.Mobile.Core.Database;
 using Thread.Mobile.Core.Models;
 using Thread.Xamarin.Helpers;
 using Thread.Xamarin.Interfaces;
+using IDialogHelper = Thread.Xamarin.Interfaces.IDialogHelper;
 using Thread.Xamarin.Resources;
 using Thread.Xamarin.Services;
 using FreshMvvm;

@@ -183,6 +183,7 @@ namespace Thread.Xamarin.Services
                 Authority = GetSsoUrl(),
                 Browser = new Browser(),
                 ClientId = "ThreadXamarin",
+                IdentityTokenValidator = new JwtHandlerIdentityTokenValidator(),
                 PostLogoutRedirectUri = "com.telmevex:/oauthpostlogout",
                 RedirectUri  = "com.telmevex:/oauthredirect",
                 Scope = "openid offline_access ThreadApi StitchApi"

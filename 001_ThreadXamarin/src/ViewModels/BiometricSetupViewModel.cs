@@ -9,6 +9,7 @@ using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Thread.Xamarin.Helpers;
 using Thread.Xamarin.Interfaces;
+using IDialogHelper = Thread.Xamarin.Interfaces.IDialogHelper;
 using FreshMvvm;
 
 namespace Thread.Xamarin.ViewModels

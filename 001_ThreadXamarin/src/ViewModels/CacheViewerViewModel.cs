@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Thread.Mobile.Core.Models;
 using Thread.Xamarin.Helpers;
 using Thread.Xamarin.Interfaces;
+using IDialogHelper = Thread.Xamarin.Interfaces.IDialogHelper;
 using Thread.Xamarin.Resources;
 using Xamarin.Essentials;
 

@@ -1,4 +1,5 @@
 using Thread.Xamarin.Interfaces;
+using IDialogHelper = Thread.Xamarin.Interfaces.IDialogHelper;
 using Thread.Xamarin.ViewModels.BaseViewModels;
 using Thread.Xamarin.Helpers;
 

@@ -5,6 +5,11 @@ using System.Windows.Input;
 using global::Xamarin.Forms;
 using global::Xamarin.Forms.Xaml;
 
+/// <summary>
+/// Bindable surface for a PIN panel; every property defaults to TwoWay, so a value the view
+/// writes back (for example PinText) flows into the bound view model source without Mode
+/// being set in XAML.
+/// </summary>
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class PinCodeScreenView : ContentView
 {
@@ -16,6 +21,14 @@ public partial class PinCodeScreenView : ContentView
     {
         InitializeComponent();
     }
+
+    /// <summary>
+    /// Registered with CreateAttached rather than Create, so it may also be set as an attached
+    /// property on other elements, but the instance property below only reads the value stored
+    /// on this view.
+    /// </summary>
+    public static BindableProperty AvatarImageSourceProperty =
+        BindableProperty.CreateAttached("AvatarImageSource", typeof(ImageSource), typeof(PinCodeScreenView), default(ImageSource), BindingMode.TwoWay);
 
     public ImageSource AvatarImageSource
     {
@@ -33,6 +46,13 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    /// <summary>
+    /// Defaults to false, so the cache data button stays hidden until a binding or caller turns
+    /// it on.
+    /// </summary>
+    public static BindableProperty ShowCacheDataButtonProperty =
+        BindableProperty.CreateAttached("ShowCacheDataButton", typeof(bool), typeof(PinCodeScreenView), false, BindingMode.TwoWay);
+
     public bool ShowCacheDataButton
     {
         get => (bool)GetValue(ShowCacheDataButtonProperty);
@@ -43,6 +63,13 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    /// <summary>
+    /// Defaults to null; a button bound to a null command has nothing to execute when tapped,
+    /// so each command must be supplied by the host.
+    /// </summary>
+    public static readonly BindableProperty GoToCacheViewerCommandProperty =
+        BindableProperty.Create(nameof(GoToCacheViewerCommand), typeof(ICommand), typeof(PinCodeScreenView), null, BindingMode.TwoWay);
 
     public ICommand GoToCacheViewerCommand
     {
@@ -57,6 +84,12 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    /// <summary>
+    /// Defaults to an empty string, not null, so text bindings start blank instead of null.
+    /// </summary>
+    public static BindableProperty TopPinCodeMessageProperty =
+        BindableProperty.CreateAttached("TopPinCodeMessage", typeof(string), typeof(PinCodeScreenView), "", BindingMode.TwoWay);
 
     public string TopPinCodeMessage
     {
@@ -73,6 +106,13 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    /// <summary>
+    /// Holds the entered PIN as a string. Because the mode is TwoWay, any change the view makes
+    /// here replaces the bound source value.
+    /// </summary>
+    public static BindableProperty PinTextProperty =
+        BindableProperty.CreateAttached("PinText", typeof(string), typeof(PinCodeScreenView), "", BindingMode.TwoWay);
+
     public string PinText
     {
         get => (string)GetValue(PinTextProperty);
@@ -87,6 +127,9 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    public static BindableProperty BottomPinCodeMessageProperty =
+        BindableProperty.CreateAttached("BottomPinCodeMessage", typeof(string), typeof(PinCodeScreenView), "", BindingMode.TwoWay);
+
     public string BottomPinCodeMessage
     {
         get => (string)GetValue(BottomPinCodeMessageProperty);
@@ -98,6 +141,13 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    /// <summary>
+    /// Controls the bottom message visibility separately from its text, so clearing
+    /// BottomPinCodeMessage does not hide the label, and setting it does not show it.
+    /// </summary>
+    public static BindableProperty PinCodeBottomMessageVisibleProperty =
+        BindableProperty.CreateAttached("PinCodeBottomMessageVisible", typeof(bool), typeof(PinCodeScreenView), false, BindingMode.TwoWay);
 
     public bool PinCodeBottomMessageVisible
     {
@@ -112,6 +162,9 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    public static readonly BindableProperty ForgotPinCommandProperty =
+        BindableProperty.Create(nameof(ForgotPinCommand), typeof(ICommand), typeof(PinCodeScreenView), null, BindingMode.TwoWay);
+
     public ICommand ForgotPinCommand
     {
         get => (ICommand)GetValue(ForgotPinCommandProperty);
@@ -122,6 +175,13 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    /// <summary>
+    /// Defaults to false, so a view with no binding for this value behaves as a returning
+    /// sign-in.
+    /// </summary>
+    public static BindableProperty IsFirstLoginProperty =
+        BindableProperty.CreateAttached("IsFirstLogin", typeof(bool), typeof(PinCodeScreenView), false, BindingMode.TwoWay);
 
     public bool IsFirstLogin
     {
@@ -135,6 +195,13 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    /// <summary>
+    /// Unlike the attached properties, the command properties use Create with nameof, so
+    /// renaming a command's CLR property also renames its registered property name.
+    /// </summary>
+    public static readonly BindableProperty SetupBiometricCommandProperty =
+        BindableProperty.Create(nameof(SetupBiometricCommand), typeof(ICommand), typeof(PinCodeScreenView), null, BindingMode.TwoWay);
+
     public ICommand SetupBiometricCommand
     {
         get => (ICommand)GetValue(SetupBiometricCommandProperty);
@@ -145,6 +212,13 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    /// <summary>
+    /// The setup and sign-in biometric buttons each have their own visibility flag; both
+    /// default to false, so neither biometric action shows until enabled.
+    /// </summary>
+    public static BindableProperty ShowBiometricSetupButtonProperty =
+        BindableProperty.CreateAttached("ShowBiometricSetupButton", typeof(bool), typeof(PinCodeScreenView), false, BindingMode.TwoWay);
 
     public bool ShowBiometricSetupButton
     {
@@ -159,6 +233,9 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    public static BindableProperty SetupBiometricButtonTextProperty =
+        BindableProperty.CreateAttached("SetupBiometricButtonText", typeof(string), typeof(PinCodeScreenView), "", BindingMode.TwoWay);
+
     public string SetupBiometricButtonText
     {
         get => (string)GetValue(SetupBiometricButtonTextProperty);
@@ -171,6 +248,9 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    public static readonly BindableProperty SignInBiometricCommandProperty =
+        BindableProperty.Create(nameof(SignInBiometricCommand), typeof(ICommand), typeof(PinCodeScreenView), null, BindingMode.TwoWay);
+
     public ICommand SignInBiometricCommand
     {
         get => (ICommand)GetValue(SignInBiometricCommandProperty);
@@ -182,6 +262,9 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    public static BindableProperty ShowBiometricSignInButtonProperty =
+        BindableProperty.CreateAttached("ShowBiometricSignInButton", typeof(bool), typeof(PinCodeScreenView), false, BindingMode.TwoWay);
+
     public bool ShowBiometricSignInButton
     {
         get => (bool)GetValue(ShowBiometricSignInButtonProperty);
@@ -192,6 +275,9 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    public static BindableProperty SignInBiometricButtonTextProperty =
+        BindableProperty.CreateAttached("SignInBiometricButtonText", typeof(string), typeof(PinCodeScreenView), "", BindingMode.TwoWay);
 
     public string SignInBiometricButtonText
     {
@@ -205,6 +291,13 @@ public partial class PinCodeScreenView : ContentView
         }
     }
 
+    /// <summary>
+    /// Clear and delete are separate commands, so the host decides how each one changes
+    /// PinText.
+    /// </summary>
+    public static readonly BindableProperty PinCodeClearCommandProperty =
+        BindableProperty.Create(nameof(PinCodeClearCommand), typeof(ICommand), typeof(PinCodeScreenView), null, BindingMode.TwoWay);
+
     public ICommand PinCodeClearCommand
     {
         get => (ICommand)GetValue(PinCodeClearCommandProperty);
@@ -215,6 +308,9 @@ public partial class PinCodeScreenView : ContentView
             OnPropertyChanged();
         }
     }
+
+    public static readonly BindableProperty PinCodeDeleteCommandProperty =
+        BindableProperty.Create(nameof(PinCodeDeleteCommand), typeof(ICommand), typeof(PinCodeScreenView), null, BindingMode.TwoWay);
 
     public ICommand PinCodeDeleteCommand
     {

@@ -11,6 +11,7 @@ using Plugin.Fingerprint.Abstractions;
 using Thread.Mobile.Core.Models;
 using Thread.Xamarin.Helpers;
 using Thread.Xamarin.Interfaces;
+using IDialogHelper = Thread.Xamarin.Interfaces.IDialogHelper;
 using Thread.Xamarin.Resources;
 using Thread.Xamarin.Views;
 using Xamarin.Essentials;
