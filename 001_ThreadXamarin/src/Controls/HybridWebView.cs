@@ -7,11 +7,11 @@ namespace Thread.Xamarin.Controls
     public class HybridWebView : WebView
     {
         /// <summary>
-        /// OneWayToSource lets the control push its command out to the bound page model.
+        /// OneWay lets the bound page model hand its command to the control.
         /// </summary>
         public static readonly BindableProperty InvokeProperty = BindableProperty.Create(nameof(Invoke),
             typeof(ICommand),
-            typeof(HybridWebView), null, BindingMode.OneWayToSource);
+            typeof(HybridWebView), null, BindingMode.OneWay);
 
         public Command<string> Invoke
         {

@@ -137,7 +137,7 @@ namespace Thread.Xamarin.Services
 
             // Listeners see Refreshing before the network call starts.
             _status = AccessTokenStatus.Refreshing;
-            OnAccessTokenStatusChanged(status);
+            OnAccessTokenStatusChanged();
             RefreshTokenResult refreshTokenResult = await _userManager.AttemptTokenRefresh();
             // A null result is treated like a network error: retry in 15 seconds with the current
             // token kept.

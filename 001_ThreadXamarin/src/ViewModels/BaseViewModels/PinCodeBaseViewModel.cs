@@ -392,9 +392,8 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
 
             // See if biometrics are available and initialize
             BioAuthenticationType = await CrossFingerprint.Current.GetAuthenticationTypeAsync();
-            // HasBiometrics is always false here, so the biometric label texts and the setup
-            // button for biometrics are never set by this method.
-            HasBiometrics = false;
+            // Any authentication type but None means the phone has biometrics.
+            HasBiometrics = BioAuthenticationType != AuthenticationType.None;
             await CheckHasBiometricLoginEnabled();
 
             if (IsFirstLogin)
@@ -558,7 +557,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
             Analytics.TrackEvent("Begin Bio Login Attempt");
 
             var request = new AuthenticationRequestConfiguration(Resource.BiometricCaptureTitle,
-                Resource.BiometricsVerifyYourIdentity);
+                string.Format(Resource.BiometricsVerifyYourIdentity, BiometricTypeForUiText));
 
             FingerprintAuthenticationResult result = await CrossFingerprint.Current.AuthenticateAsync(request);
 
@@ -583,11 +582,12 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
         }
 
         /// <summary>
-        /// The flag is not read; both callers end on the main page.
+        /// The flag is the setup page's init data: true in the setup flow, where its skip goes on to
+        /// the main page; false over the PIN screen, pushed modally so that its skip pops back to it.
         /// </summary>
         private async Task NavigateToBiometricSetupPage(bool pushUserToMainPageIfSkip)
         {
-            await CoreMethods.PushPageModel<MainViewModel>(true);
+            await CoreMethods.PushPageModel<BiometricSetupViewModel>(pushUserToMainPageIfSkip, !pushUserToMainPageIfSkip);
         }
 
         /// <summary>
