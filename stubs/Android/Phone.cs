@@ -192,7 +192,8 @@ namespace Android.App
             get { lock (_log) { return _log.ToArray(); } }
         }
 
-        public static bool NetworkOn { get; private set; } = true;
+        /// <summary>The network switch; like the fingerprint, it stays as set across app runs (airplane mode).</summary>
+        public static bool NetworkOn => !File.Exists(Path.Combine(DataDirectory, "network-off"));
 
         public static void SetNetwork(bool on)
         {
@@ -201,7 +202,9 @@ namespace Android.App
                 return;
             }
 
-            NetworkOn = on;
+            var file = Path.Combine(DataDirectory, "network-off");
+            if (on) File.Delete(file);
+            else File.WriteAllText(file, "off");
             NetworkChanged?.Invoke(on);
         }
 

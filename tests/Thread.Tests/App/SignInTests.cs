@@ -1,0 +1,67 @@
+using System;
+using Xunit;
+
+namespace Thread.Tests.App
+{
+    public class SignInTests
+    {
+        private static readonly string ConfigPassword = (((int)DateTime.Now.DayOfWeek + 1) * 7).ToString();
+
+        private const string OpenHiddenConfig = "tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\nwait Enter the config password\n";
+
+        [Fact]
+        public void Sign_in_cancels_refuses_a_wrong_password_then_saves_the_user_and_sets_up_a_pin()
+        {
+            var output = new DeviceRun().Run(
+                "tap Log in\nwait Sign in to Thread\nback\nshow\n" +
+                DeviceRun.SignIn("alice", "wrong") + "wait Invalid username\nshow\n" +
+                "type Password alice-pass-1\ntap Sign in\nwait Please setup a pincode.\nshow\n");
+            var shows = DeviceRun.Shows(output);
+
+            Assert.StartsWith("page: LandingScreenPage", shows[0]);
+            Assert.DoesNotContain("overlay browser", shows[0]);
+            Assert.Contains("overlay browser", shows[1]);
+            Assert.Contains("text: Invalid username or password", shows[1]);
+            Assert.StartsWith("page: PinCodePage", shows[2]);
+            // The avatar the Thread API names was downloaded instead of the placeholder art.
+            Assert.Contains("image: stream", shows[2]);
+            Assert.Contains("Load Configuration {OrganizationId: a6d0e4f2-1b3c-4d5e-8f70-9a1b2c3d4e51}", output);
+        }
+
+        [Fact]
+        public void Restart_refreshes_a_signed_in_users_token_and_asks_for_the_pin_unless_offline()
+        {
+            var phone = new DeviceRun();
+            phone.Run(DeviceRun.SignIn() + "wait Please setup a pincode.\n");
+
+            var restart = phone.Run("wait Please setup a pincode.\nshow\nnetwork off\n");
+            Assert.Contains("Successful Token Refresh", restart);
+            Assert.StartsWith("page: PinCodePage", DeviceRun.Shows(restart)[0]);
+
+            var offline = phone.Run("wait No Network Access\nshow\n");
+            var screen = DeviceRun.Shows(offline)[0];
+            Assert.StartsWith("page: LandingScreenPage", screen);
+            Assert.Contains("overlay dialog: There has been a network error.", screen);
+            Assert.DoesNotContain("Token Refresh", offline);
+        }
+
+        [Fact]
+        public void Hidden_config_needs_the_password_and_saves_the_environment_then_restarts()
+        {
+            var phone = new DeviceRun();
+            var output = phone.Run(
+                OpenHiddenConfig + "type Input 1\ntap OK\nshow\n" +
+                OpenHiddenConfig + $"type Input {ConfigPassword}\ntap OK\nwait Environment Configuration\nselect QA\nshow\n" +
+                "tap Save\nwait page: LandingScreenPage\nshow\n");
+            var shows = DeviceRun.Shows(output);
+
+            Assert.StartsWith("page: LandingScreenPage", shows[0]);
+            Assert.DoesNotContain("overlay", shows[0]);
+            Assert.Contains("entry: \"PWA URL:\" = \"https://qa-app.example/\"", shows[1]);
+            Assert.StartsWith("page: LandingScreenPage", shows[2]);
+
+            var reopened = phone.Run(OpenHiddenConfig + $"type Input {ConfigPassword}\ntap OK\nwait Environment Configuration\nshow\n");
+            Assert.Contains("entry: \"PWA URL:\" = \"https://qa-app.example/\"", DeviceRun.Shows(reopened)[0]);
+        }
+    }
+}
