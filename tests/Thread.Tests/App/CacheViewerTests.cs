@@ -1,0 +1,37 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Thread.Tests.App
+{
+    public class CacheViewerTests
+    {
+        [Fact]
+        public void Cache_viewer_shows_every_entry_as_json_with_its_count_and_copies_and_shares_it()
+        {
+            var password = ((int)DateTime.Now.DayOfWeek + 1) * 7;
+            var phone = new DeviceRun();
+            var empty = DeviceRun.Shows(phone.Run(
+                $"tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\nwait Enter the config password\ntype Input {password}\ntap OK\n" +
+                "wait Environment Configuration\nselect Local Development (http://localhost:3001/)\ntap Save\nwait page: LandingScreenPage 30\n" +
+                DeviceRun.SignIn() + "wait Cache Data 30\ntap Cache Data\nwait No data in cache\nshow\nback\n" + DeviceRun.SetUpPin() +
+                "tap Skip for now\nwait web: 30\n" +
+                "js jsBridge.invokeAction {\"action\":\"kvcache-put\",\"messageId\":\"1\",\"key\":\"k\",\"value\":\"v\"}\n" +
+                "js jsBridge.invokeAction {\"action\":\"kvcache-put\",\"messageId\":\"2\",\"key\":\"list\",\"value\":\"[1,2]\"}\n"))[0];
+            Assert.StartsWith("page: CacheViewerPage", empty);
+            Assert.Contains("label: 0\neditor: No data in cache", empty);
+
+            var output = phone.Run("wait Cache Data 30\ntap Cache Data\nwait \"Value\": \"[1,2]\"\nshow\n" +
+                "tap Copy\nwait [Clipboard]\ntap Share\nwait [Share]\ntap Refresh\nshow\n");
+            var shows = DeviceRun.Shows(output);
+            var lines = shows[0].Split('\n');
+            var json = lines.Single(l => l.StartsWith("editor: ["))[8..^11].Replace("\\n", "\n");
+            Assert.Contains("\"Id\": \"k\",\n    \"Value\": \"v\"", json);
+            Assert.Contains("\"Id\": \"list\",\n    \"Value\": \"[1,2]\"", json);
+            Assert.Equal("label: " + json.Length, lines[Array.IndexOf(lines, "label: : ") + 1]);
+            Assert.Contains("[Clipboard] " + json, output);
+            Assert.Contains("[Share] Share Cache File: cacheFile.json " + json, output);
+            Assert.Contains(lines.Single(l => l.StartsWith("editor: [")), shows[1]);
+        }
+    }
+}
