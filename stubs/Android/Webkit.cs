@@ -72,6 +72,7 @@ namespace Android.Webkit
         private readonly List<string> _scripts = new List<string>();
         private int _index = -1;
         private int _load;
+        private string _lastFailure;
 
         public WebView(Context context)
         {
@@ -109,7 +110,11 @@ namespace Android.Webkit
             {
                 string error = null;
                 var finalUrl = url;
-                if (url != "about:blank")
+                if (url != "about:blank" && !Phone.NetworkOn)
+                {
+                    error = "net::ERR_INTERNET_DISCONNECTED";
+                }
+                else if (url != "about:blank")
                 {
                     try
                     {
@@ -135,9 +140,15 @@ namespace Android.Webkit
                     }
 
                     Url = finalUrl;
+                    // A failure repeating the one just before is logged once (logcat collapses identical lines too).
+                    var failure = error == null ? null : $"failed to load {url}: {error}";
+                    if (failure != null && failure != _lastFailure)
+                    {
+                        Phone.Log("WebView", failure);
+                    }
+                    _lastFailure = failure;
                     if (error != null)
                     {
-                        Phone.Log("WebView", $"failed to load {url}: {error}");
                         WebViewClient?.OnReceivedError(this, error, url);
                     }
                     else if (newEntry)

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Thread.Tests.App
+{
+    public class MainPageTests
+    {
+        private static string Navigate(string url) => DeviceRun.Js($$"""{"action":"navigate","url":"{{url}}"}""");
+
+        private static string Info(string version) =>
+            DeviceRun.Dispatched("get-xamarin-info", $$"""{"build":"0","version":"{{version}}","platform":"Android"}""");
+
+        [Fact]
+        public void Main_page_falls_back_to_the_default_web_app_when_offline_and_back_walks_the_web_history()
+        {
+            var password = ((int)DateTime.Now.DayOfWeek + 1) * 7;
+            var info = DeviceRun.Js("""{"action":"get-xamarin-info"}""");
+            var output = new DeviceRun().Run(
+                $"tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\ntype Input {password}\ntap OK\n" +
+                "wait Environment Configuration\nselect Local Development (http://localhost:3001/)\ntap Save\nwait Log in\n" +
+                DeviceRun.SignIn() + DeviceRun.SetUpPin() +
+                "network off\ntap Skip for now\nwait failed to load http://localhost:3001/\nnetwork on\nwait web: https://app.example/ (cookies: 1) 30\nshow\n" + info +
+                // Back from the document page, the main page loads its environment's web app again.
+                DeviceRun.Js("""{"action":"view-document","url":"https://app.example/docs/sample.pdf","description":"Sample","authorization":"Bearer t","organization":"o"}""") +
+                "wait page: DocViewerPage 30\nback\nwait web: http://localhost:3001/ (cookies: 2) 30\nshow\n" + info +
+                Navigate("http://localhost:3001/settings") + "back\nwait web: https://app.example/ 30\nshow\n" +
+                Navigate("https://app.example/data/X") + "back\nshow\n");
+            var shows = DeviceRun.Shows(output);
+
+            Assert.Contains("failed to load http://localhost:3001/: net::ERR_INTERNET_DISCONNECTED", output);
+            Assert.Contains("web: https://app.example/ (cookies: 1)", shows[0]);
+            Assert.True(output.IndexOf(Info("1.0.0")) < output.IndexOf(Info("1.0.0 (LOCALHOST)")));
+            Assert.Contains("web: http://localhost:3001/ (cookies: 2)", shows[1]);
+            Assert.Contains("web: https://app.example/ (cookies: 2)", shows[2]);
+            Assert.DoesNotContain("overlay", shows[2]);
+            Assert.Contains("overlay dialog: Confirm Exit", shows[3]);
+        }
+
+        [Fact]
+        public void Back_button_asks_to_exit_on_the_root_paths_only()
+        {
+            string[] exitPaths = { "/people", "/login", "/account/login", "/signin-callback.html", "/data/X" };
+            string[] otherPaths = { "/", "/settings", "/people/1", "/data", "/data/X/Y" };
+            var output = new DeviceRun().Run(DeviceRun.ToMainPage() +
+                string.Concat(exitPaths.Select(path => Navigate("https://app.example" + path) + "back\nshow\ntap No\n")) +
+                string.Concat(otherPaths.Select(path => Navigate("https://app.example" + path) + "back\nshow\n")));
+            var shows = DeviceRun.Shows(output);
+
+            Assert.Equal(10, shows.Length);
+            Assert.All(shows.Take(5), screen => Assert.Contains("overlay dialog: Confirm Exit\n  text: Are you sure you want to exit Thread?", screen));
+            Assert.All(shows.Skip(5), screen => Assert.DoesNotContain("overlay", screen));
+        }
+    }
+}
