@@ -17,9 +17,9 @@ namespace Acr.UserDialogs
         {
         }
 
-        public void Alert(AlertConfig config) => Ask(config.Title, config.Message, null, config.OkText, null, _ => { });
+        public void Alert(AlertConfig config) => Ask(null, null, null, "Ok", null, _ => { });
 
-        public void ShowLoading(string title = null)
+        public void ShowLoading(string title)
         {
             lock (_lock)
             {
@@ -41,7 +41,7 @@ namespace Acr.UserDialogs
             }
         }
 
-        public void Prompt(PromptConfig config) => Prompt(config, result => config.OnAction?.Invoke(result));
+        public void Prompt(PromptConfig config) => Prompt(config, _ => { });
 
         public Task<PromptResult> PromptAsync(PromptConfig config)
         {
@@ -53,7 +53,7 @@ namespace Acr.UserDialogs
         private static void Prompt(PromptConfig config, Action<PromptResult> answer)
         {
             var input = new OverlayInput { Label = "Input", Text = "" };
-            Ask(config.Title, null, input, config.OkText, config.CancelText, ok => answer(new PromptResult(ok, input.Text)));
+            Ask(config.Title, null, input, config.OkText, "Cancel", ok => answer(new PromptResult(ok, input.Text)));
         }
 
         public void Confirm(ConfirmConfig config) =>
@@ -99,24 +99,18 @@ namespace Acr.UserDialogs
 
     public class AlertConfig
     {
-        public string Title { get; set; }
-        public string Message { get; set; }
-        public string OkText { get; set; } = "Ok";
     }
 
     public enum InputType
     {
-        Default,
         Number
     }
 
     public class PromptConfig
     {
         public string Title { get; set; }
-        public string OkText { get; set; } = "Ok";
-        public string CancelText { get; set; } = "Cancel";
+        public string OkText { get; set; }
         public InputType InputType { get; set; }
-        public Action<PromptResult> OnAction { get; set; }
     }
 
     public class PromptResult

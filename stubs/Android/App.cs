@@ -10,10 +10,6 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) => Android.App.Phone.StartActivity(intent);
     }
 
-    public class ContextWrapper : Context
-    {
-    }
-
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
@@ -29,13 +25,6 @@ namespace Android.Content
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public Type Component { get; set; }
-        public ActivityFlags Flags { get; private set; }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
 
         public override string ToString() =>
             "Intent { " + string.Join(" ", new[]
@@ -45,14 +34,6 @@ namespace Android.Content
                 Component == null ? null : "cmp=" + Component.FullName
             }.Where(s => s != null)) + " }";
     }
-
-    [Flags]
-    public enum ActivityFlags
-    {
-        NewTask = 0x10000000,
-        ClearTop = 0x4000000,
-        SingleTop = 0x20000000
-    }
 }
 
 namespace Android.Content.PM
@@ -61,10 +42,7 @@ namespace Android.Content.PM
     public enum ConfigChanges
     {
         Orientation = 0x80,
-        ScreenSize = 0x400,
-        UiMode = 0x200,
-        ScreenLayout = 0x100,
-        SmallestScreenSize = 0x800
+        ScreenSize = 0x400
     }
 
     public enum Permission
@@ -75,10 +53,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
+        SingleTop = 1
     }
 }
 
@@ -118,8 +93,6 @@ namespace Android.Provider
     public static class Settings
     {
         public const string ActionSettings = "android.settings.SETTINGS";
-        public const string ActionSecuritySettings = "android.settings.SECURITY_SETTINGS";
-        public const string ActionFingerprintEnroll = "android.settings.FINGERPRINT_ENROLL";
         public const string ActionBiometricEnroll = "android.settings.BIOMETRIC_ENROLL";
     }
 }
@@ -152,30 +125,22 @@ namespace Android.App
     using Android.OS;
     using Android.Runtime;
 
-    public class Application : ContextWrapper
+    public class Application : Context
     {
         public static Application Context { get; } = new Application();
     }
 
-    public class Activity : ContextWrapper
+    public class Activity : Context
     {
         public Application Application => Application.Context;
         public Intent Intent { get; set; }
-        public bool IsFinishing { get; private set; }
+        private bool _finishing;
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }
 
         protected virtual void OnStart()
-        {
-        }
-
-        protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPause()
         {
         }
 
@@ -195,12 +160,12 @@ namespace Android.App
 
         public virtual void Finish()
         {
-            if (IsFinishing)
+            if (_finishing)
             {
                 return;
             }
 
-            IsFinishing = true;
+            _finishing = true;
             Phone.Finished(this);
         }
 
@@ -208,12 +173,10 @@ namespace Android.App
         {
             OnCreate(savedInstanceState);
             OnStart();
-            OnResume();
         }
 
         internal void PerformStop()
         {
-            OnPause();
             OnStop();
             OnDestroy();
         }
@@ -240,7 +203,5 @@ namespace Android.App
         public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
-        public string DataHost { get; set; }
-        public string DataPath { get; set; }
     }
 }

@@ -24,8 +24,6 @@ namespace Android.App
         /// <summary>Raised on the main thread after each work item, so the platform can bring the screen up to date.</summary>
         public static event Action MainThreadWorkDone;
 
-        public static SynchronizationContext MainContext { get; } = new MainThreadContext();
-
         public static bool IsMainThread => System.Threading.Thread.CurrentThread == _mainThread;
 
         /// <summary>True while nothing is queued or running on the main thread.</summary>
@@ -52,7 +50,7 @@ namespace Android.App
             Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
             _mainThread = new System.Threading.Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(MainContext);
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
                 foreach (var action in _queue.GetConsumingEnumerable())
                 {
                     RunGuarded(action);

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
-using Android.Content;
 using Java.Interop;
 
 namespace Android.Webkit
@@ -22,8 +21,6 @@ namespace Android.Webkit
         public CookieContainer Cookies { get; private set; } = new CookieContainer();
 
         public int Count => Cookies.Count;
-
-        public string GetCookie(string url) => Cookies.GetCookieHeader(new System.Uri(url));
 
         public void RemoveAllCookie() => Cookies = new CookieContainer();
     }
@@ -41,11 +38,6 @@ namespace Android.Webkit
     [AttributeUsage(AttributeTargets.Method)]
     public class JavascriptInterfaceAttribute : Attribute
     {
-    }
-
-    public interface IValueCallback
-    {
-        void OnReceiveValue(Java.Lang.Object value);
     }
 
     /// <summary>What the web view tells its client; called on the main thread.</summary>
@@ -69,23 +61,13 @@ namespace Android.Webkit
         private static readonly object _javaBridge = new object();
         private readonly List<string> _history = new List<string>();
         private readonly Dictionary<string, Java.Lang.Object> _interfaces = new Dictionary<string, Java.Lang.Object>();
-        private readonly List<string> _scripts = new List<string>();
         private int _index = -1;
         private int _load;
         private string _lastFailure;
 
-        public WebView(Context context)
-        {
-        }
-
         public WebViewClient WebViewClient { get; set; }
 
         public string Url { get; private set; }
-
-        public IReadOnlyList<string> EvaluatedScripts
-        {
-            get { lock (_scripts) { return _scripts.ToArray(); } }
-        }
 
         public bool CanGoBack() => _index > 0;
 
@@ -162,19 +144,8 @@ namespace Android.Webkit
             });
         }
 
-        /// <summary>Records the script and writes it to the device log; there is no script engine, so every result is null.</summary>
-        public void EvaluateJavascript(string script, IValueCallback resultCallback)
-        {
-            lock (_scripts)
-            {
-                _scripts.Add(script);
-            }
-            Phone.Log("WebView", "evaluateJavascript: " + script);
-            if (resultCallback != null)
-            {
-                Phone.Post(() => resultCallback.OnReceiveValue(null));
-            }
-        }
+        /// <summary>Records the script in the device log; there is no script engine to run it.</summary>
+        public void EvaluateJavascript(string script) => Phone.Log("WebView", "evaluateJavascript: " + script);
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName)
         {

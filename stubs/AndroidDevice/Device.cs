@@ -21,8 +21,6 @@ namespace AndroidDevice
         private static int _commandStart;
         private static int _previousStart;
 
-        public static IReadOnlyList<string> LogLines => Phone.LogLines;
-
         public static void Launch(Type activity)
         {
             Phone.StartMainThread();
@@ -132,7 +130,7 @@ namespace AndroidDevice
         public static void Network(bool on) => Step(() => Phone.SetNetwork(on));
 
         /// <summary>Waits until the screen, or a log line written since the previous command started, shows the text.</summary>
-        public static bool Wait(string text, double seconds = 20)
+        public static bool Wait(string text, double seconds)
         {
             Mark();
             var from = _previousStart;

@@ -45,7 +45,7 @@ namespace AndroidDevice
             return 0;
         }
 
-        // Long lines (evaluated scripts, big texts) are cut in the printout; Device.LogLines keeps them whole.
+        // Long lines (evaluated scripts, big texts) are cut in the printout; the device log keeps them whole.
         private static string Shorten(string line) => line.Length <= 300 ? line : $"{line.Substring(0, 300)}... ({line.Length} chars)";
     }
 }

@@ -24,8 +24,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer
     {
-        VisualElement Element { get; }
-
         void SetElement(VisualElement element);
     }
 
@@ -43,13 +41,8 @@ namespace Xamarin.Forms.Platform.Android
 
     public abstract class ViewRenderer<TView, TNativeView> : IVisualElementRenderer where TView : View where TNativeView : class
     {
-        protected ViewRenderer(Context context) => Context = context;
-
-        public Context Context { get; }
         public TView Element { get; private set; }
         public TNativeView Control { get; private set; }
-
-        VisualElement IVisualElementRenderer.Element => Element;
 
         public void SetElement(VisualElement element)
         {
@@ -82,7 +75,7 @@ namespace Xamarin.Forms.Platform.Android
         private WebNavigationEvent _event = WebNavigationEvent.NewPage;
         private bool _ignoreSourceChanges;
 
-        public WebViewRenderer(Context context) : base(context)
+        public WebViewRenderer(Context context)
         {
         }
 
@@ -93,7 +86,7 @@ namespace Xamarin.Forms.Platform.Android
             base.OnElementChanged(e);
             if (Control == null)
             {
-                SetNativeControl(new AWebView(Context) { WebViewClient = new FormsWebViewClient(this) });
+                SetNativeControl(new AWebView { WebViewClient = new FormsWebViewClient(this) });
             }
             if (e.OldElement != null)
             {
@@ -126,7 +119,7 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        private void OnEvalRequested(object sender, Internals.EvalRequested e) => Control.EvaluateJavascript(e.Script, null);
+        private void OnEvalRequested(object sender, Internals.EvalRequested e) => Control.EvaluateJavascript(e.Script);
 
         private void OnGoBackRequested(object sender, EventArgs e)
         {

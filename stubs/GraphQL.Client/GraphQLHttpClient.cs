@@ -3,13 +3,12 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using GraphQL.Client.Serializer.Newtonsoft;
 
 namespace GraphQL.Client.Http
 {
-    public class GraphQLHttpClient : IDisposable
+    public class GraphQLHttpClient
     {
         private readonly Uri _endPoint;
         private readonly NewtonsoftJsonSerializer _serializer;
@@ -27,17 +26,12 @@ namespace GraphQL.Client.Http
 
         public HttpClient HttpClient { get; }
 
-        public async Task<GraphQLResponse<T>> SendQueryAsync<T>(GraphQLRequest request, CancellationToken cancellationToken = default)
+        public async Task<GraphQLResponse<T>> SendQueryAsync<T>(GraphQLRequest request)
         {
             var content = new StringContent(_serializer.SerializeToString(request), Encoding.UTF8, "application/json");
-            using var response = await HttpClient.PostAsync(_endPoint, content, cancellationToken).ConfigureAwait(false);
+            using var response = await HttpClient.PostAsync(_endPoint, content).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
             return _serializer.DeserializeResponse<T>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
-        }
-
-        public void Dispose()
-        {
-            HttpClient.Dispose();
         }
     }
 }

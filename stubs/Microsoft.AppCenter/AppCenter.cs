@@ -9,20 +9,14 @@ namespace Microsoft.AppCenter
 {
     public enum LogLevel
     {
-        Verbose,
-        Debug,
-        Info,
-        Warn,
-        Error,
-        Assert,
-        None
+        Verbose
     }
 
     public static class AppCenter
     {
         private static Type[] _services = new Type[0];
 
-        public static LogLevel LogLevel { get; set; } = LogLevel.Assert;
+        public static LogLevel LogLevel { get; set; }
 
         internal static string UserId { get; private set; }
 

@@ -9,11 +9,12 @@ namespace Plugin.Fingerprint
 {
     public static class CrossFingerprint
     {
-        internal static Func<Activity> ActivityResolver { get; private set; }
-
         public static IFingerprint Current { get; } = new PhoneFingerprint();
 
-        public static void SetCurrentActivityResolver(Func<Activity> resolver) => ActivityResolver = resolver;
+        // The prompt shows on the phone's screen, over whichever activity is in front.
+        public static void SetCurrentActivityResolver(Func<Activity> resolver)
+        {
+        }
     }
 
     internal class PhoneFingerprint : IFingerprint
@@ -21,24 +22,24 @@ namespace Plugin.Fingerprint
         // The phone has a fingerprint sensor whether or not a finger is enrolled.
         public Task<AuthenticationType> GetAuthenticationTypeAsync() => Task.FromResult(AuthenticationType.Fingerprint);
 
-        public Task<FingerprintAvailability> GetAvailabilityAsync(bool allowAlternativeAuthentication = false) =>
+        public Task<FingerprintAvailability> GetAvailabilityAsync(bool allowAlternativeAuthentication) =>
             Task.FromResult(Phone.FingerprintEnrolled ? FingerprintAvailability.Available : FingerprintAvailability.NoFingerprint);
 
         public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration config)
         {
             if (!Phone.FingerprintEnrolled)
             {
-                return Task.FromResult(new FingerprintAuthenticationResult(FingerprintAuthenticationResultStatus.NotAvailable, "NoFingerprint"));
+                return Task.FromResult(new FingerprintAuthenticationResult(false, "NoFingerprint"));
             }
 
             var answer = new TaskCompletionSource<FingerprintAuthenticationResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             var prompt = new Overlay { Kind = "fingerprint", Title = config.Title };
             Action<bool> touched = null;
-            void Answer(FingerprintAuthenticationResultStatus status, string error)
+            void Answer(bool authenticated, string error)
             {
                 Phone.SensorTouched -= touched;
                 Phone.Close(prompt);
-                answer.TrySetResult(new FingerprintAuthenticationResult(status, error));
+                answer.TrySetResult(new FingerprintAuthenticationResult(authenticated, error));
             }
 
             // Only the prompt on top answers a touch.
@@ -46,12 +47,12 @@ namespace Plugin.Fingerprint
             {
                 if (Phone.Overlays.LastOrDefault(o => o.Kind == "fingerprint") == prompt)
                 {
-                    Answer(matches ? FingerprintAuthenticationResultStatus.Succeeded : FingerprintAuthenticationResultStatus.Failed, matches ? null : "Failed");
+                    Answer(matches, matches ? null : "Failed");
                 }
             };
             prompt.Texts.Add(config.Reason);
-            prompt.Buttons.Add(new OverlayButton { Text = "Cancel", Tap = () => Answer(FingerprintAuthenticationResultStatus.Canceled, "Cancel") });
-            prompt.Back = () => Answer(FingerprintAuthenticationResultStatus.Canceled, "Cancel");
+            prompt.Buttons.Add(new OverlayButton { Text = "Cancel", Tap = () => Answer(false, "Cancel") });
+            prompt.Back = () => Answer(false, "Cancel");
             Phone.SensorTouched += touched;
             Phone.Open(prompt);
             return answer.Task;
@@ -64,7 +65,7 @@ namespace Plugin.Fingerprint.Abstractions
     public interface IFingerprint
     {
         Task<AuthenticationType> GetAuthenticationTypeAsync();
-        Task<FingerprintAvailability> GetAvailabilityAsync(bool allowAlternativeAuthentication = false);
+        Task<FingerprintAvailability> GetAvailabilityAsync(bool allowAlternativeAuthentication);
         Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration config);
     }
 
@@ -82,14 +83,6 @@ namespace Plugin.Fingerprint.Abstractions
         NoFingerprint
     }
 
-    public enum FingerprintAuthenticationResultStatus
-    {
-        Succeeded,
-        Failed,
-        Canceled,
-        NotAvailable
-    }
-
     public class AuthenticationRequestConfiguration
     {
         public AuthenticationRequestConfiguration(string title, string reason)
@@ -104,14 +97,13 @@ namespace Plugin.Fingerprint.Abstractions
 
     public class FingerprintAuthenticationResult
     {
-        public FingerprintAuthenticationResult(FingerprintAuthenticationResultStatus status, string errorMessage)
+        public FingerprintAuthenticationResult(bool authenticated, string errorMessage)
         {
-            Status = status;
+            Authenticated = authenticated;
             ErrorMessage = errorMessage;
         }
 
-        public bool Authenticated => Status == FingerprintAuthenticationResultStatus.Succeeded;
-        public FingerprintAuthenticationResultStatus Status { get; }
+        public bool Authenticated { get; }
         public string ErrorMessage { get; }
     }
 }

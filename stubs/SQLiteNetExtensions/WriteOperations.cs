@@ -10,12 +10,12 @@ namespace SQLiteNetExtensions.Extensions
     // The project's models have no relationships, so each call is the plain sqlite-net operation.
     public static class WriteOperations
     {
-        public static void InsertOrReplaceWithChildren(this SQLiteConnection conn, object element, bool recursive = false)
+        public static void InsertOrReplaceWithChildren(this SQLiteConnection conn, object element, bool recursive)
         {
             conn.InsertOrReplace(element);
         }
 
-        public static void InsertOrReplaceAllWithChildren<T>(this SQLiteConnection conn, IEnumerable<T> elements, bool recursive = false)
+        public static void InsertOrReplaceAllWithChildren<T>(this SQLiteConnection conn, IEnumerable<T> elements, bool recursive)
         {
             foreach (var element in elements)
             {

@@ -8,11 +8,7 @@ namespace Syncfusion.DocIO
 {
     public enum FormatType
     {
-        Automatic,
-        Doc,
-        Docx,
-        Rtf,
-        Odt
+        Automatic
     }
 }
 
@@ -32,7 +28,6 @@ namespace Syncfusion.OfficeChart
 {
     public enum ExportImageFormat
     {
-        Png,
         Jpeg
     }
 }

@@ -117,26 +117,22 @@ namespace Xamarin.Essentials
     // One instance per platform and idiom, so == compares them.
     public sealed class DevicePlatform
     {
-        private readonly string _name;
+        private DevicePlatform()
+        {
+        }
 
-        private DevicePlatform(string name) => _name = name;
-
-        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-
-        public override string ToString() => _name;
+        public static DevicePlatform Android { get; } = new DevicePlatform();
+        public static DevicePlatform iOS { get; } = new DevicePlatform();
     }
 
     public sealed class DeviceIdiom
     {
-        private readonly string _name;
+        private DeviceIdiom()
+        {
+        }
 
-        private DeviceIdiom(string name) => _name = name;
-
-        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-
-        public override string ToString() => _name;
+        public static DeviceIdiom Phone { get; } = new DeviceIdiom();
+        public static DeviceIdiom Tablet { get; } = new DeviceIdiom();
     }
 
     public static class DeviceInfo

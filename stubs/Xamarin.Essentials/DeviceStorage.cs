@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace Xamarin.Essentials
 {
-    // A string map kept in one JSON file under $HOME/.local/share/thread-device, read and written whole on each call.
+    // A string map kept in one JSON file in the phone's data folder, read and written whole on each call.
     internal class DeviceStorage
     {
         private readonly string _fileName;
@@ -17,8 +17,7 @@ namespace Xamarin.Essentials
             _fileName = fileName;
         }
 
-        public static string DataFolder =>
-            Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "", ".local", "share", "thread-device");
+        public static string DataFolder => Android.App.Phone.DataDirectory;
 
         private string FilePath => Path.Combine(DataFolder, _fileName);
 

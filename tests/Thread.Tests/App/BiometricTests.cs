@@ -28,7 +28,7 @@ namespace Thread.Tests.App
             Assert.StartsWith("page: BiometricSetupPage (modal)", shows[0]);
             Assert.StartsWith("page: PinCodePage\n", shows[1]);
             Assert.StartsWith("page: MainPage", shows[2]);
-            var preferences = File.ReadAllText(Path.Combine(phone.Home, ".local", "share", "thread-device", "preferences.json"));
+            var preferences = File.ReadAllText(Path.Combine(phone.Home, ".android-device", "preferences.json"));
             Assert.Contains("\"BIOMETRIC_AUTH_ENABLED\":\"True\"", preferences);
         }
 

@@ -31,7 +31,7 @@ namespace Thread.Tests.App
                 DeviceRun.Js("""{"action":"logout"}""") + "wait page: LandingScreenPage 30\nshow\n");
             var shows = DeviceRun.Shows(output);
 
-            Assert.Contains("\"PWA_VERSION_KEY\":\"2.5.1\"", File.ReadAllText(Path.Combine(phone.Home, ".local/share/thread-device/secure-storage.json")));
+            Assert.Contains("\"PWA_VERSION_KEY\":\"2.5.1\"", File.ReadAllText(Path.Combine(phone.Home, ".android-device/secure-storage.json")));
             Assert.Contains(DeviceRun.Dispatched("get-xamarin-info", """{"build":"0","version":"1.0.0","platform":"Android"}"""), output);
             Assert.Contains("new CustomEvent(\"get-xamarin-user\", { detail: \"{\\\"access_token\\\":\\\"eyJ", output);
             Assert.Contains("overlay messenger: Messenger (PLACEHOLDER_PRODUCTION_APP_ID)\n  text: registered user: u-7\n  text: user_id: u-7\n  text: name: Alice A\n" +
