@@ -1,5 +1,4 @@
 // Stand-in for Xamarin.Essentials: the device data folder where Preferences and SecureStorage keep their files.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;

@@ -9,11 +9,9 @@ namespace Thread.Tests.App
         [Fact]
         public void Cache_viewer_shows_every_entry_as_json_with_its_count_and_copies_and_shares_it()
         {
-            var password = ((int)DateTime.Now.DayOfWeek + 1) * 7;
             var phone = new DeviceRun();
             var empty = DeviceRun.Shows(phone.Run(
-                $"tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\nwait Enter the config password\ntype Input {password}\ntap OK\n" +
-                "wait Environment Configuration\nselect Local Development (http://localhost:3001/)\ntap Save\nwait page: LandingScreenPage 30\n" +
+                DeviceRun.ChooseEnvironment("Local Development (http://localhost:3001/)") +
                 DeviceRun.SignIn() + "wait Cache Data 30\ntap Cache Data\nwait No data in cache\nshow\nback\n" + DeviceRun.SetUpPin() +
                 "tap Skip for now\nwait web: 30\n" +
                 "js jsBridge.invokeAction {\"action\":\"kvcache-put\",\"messageId\":\"1\",\"key\":\"k\",\"value\":\"v\"}\n" +

@@ -112,6 +112,17 @@ namespace Thread.Tests.App
         public static string SetUpPin(string pin = "123456") =>
             $"wait Please setup a pincode.\n{Pin(pin)}{Pin(pin)}wait PIN has been set up\ntap Continue\nwait Skip for now\n";
 
+        /// <summary>The hidden environment page's password: (day of the week + 1) x 7.</summary>
+        public static string ConfigPassword => (((int)DateTime.Now.DayOfWeek + 1) * 7).ToString();
+
+        /// <summary>Three taps on the landing screen's logo, then the password typed into the prompt.</summary>
+        public static string OpenHiddenConfig(string password) =>
+            $"tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\nwait Enter the config password\ntype Input {password}\ntap OK\n";
+
+        /// <summary>Picks an environment on the hidden page; saving restarts the app to the landing screen.</summary>
+        public static string ChooseEnvironment(string name) =>
+            OpenHiddenConfig(ConfigPassword) + $"wait Environment Configuration\nselect {name}\ntap Save\nwait page: LandingScreenPage 30\n";
+
         /// <summary>A first sign-in through to the main page, biometrics skipped.</summary>
         public static string ToMainPage(string user = "alice", string password = "alice-pass-1") =>
             SignIn(user, password) + SetUpPin() + "tap Skip for now\nwait web:\n";

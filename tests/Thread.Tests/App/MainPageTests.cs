@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Xunit;
 
@@ -14,11 +13,9 @@ namespace Thread.Tests.App
         [Fact]
         public void Main_page_falls_back_to_the_default_web_app_when_offline_and_back_walks_the_web_history()
         {
-            var password = ((int)DateTime.Now.DayOfWeek + 1) * 7;
             var info = DeviceRun.Js("""{"action":"get-xamarin-info"}""");
             var output = new DeviceRun().Run(
-                $"tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\ntype Input {password}\ntap OK\n" +
-                "wait Environment Configuration\nselect Local Development (http://localhost:3001/)\ntap Save\nwait Log in\n" +
+                DeviceRun.ChooseEnvironment("Local Development (http://localhost:3001/)") +
                 DeviceRun.SignIn() + DeviceRun.SetUpPin() +
                 "network off\ntap Skip for now\nwait failed to load http://localhost:3001/\nnetwork on\nwait web: https://app.example/ (cookies: 1) 30\nshow\n" + info +
                 // Back from the document page, the main page loads its environment's web app again.

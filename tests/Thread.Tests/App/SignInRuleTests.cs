@@ -66,10 +66,9 @@ namespace Thread.Tests.App
         [InlineData(true, "Cancel", false)]
         public async Task Config_password_is_the_day_of_the_week_plus_one_times_seven(bool right, string button, bool opens)
         {
-            var password = (((int)DateTime.Now.DayOfWeek + 1) * 7).ToString();
             var check = ConfigPasswordHelper.CheckPassword();
 
-            AndroidDevice.Device.Type("Input", right ? password : "x");
+            AndroidDevice.Device.Type("Input", right ? DeviceRun.ConfigPassword : "x");
             AndroidDevice.Device.Tap(button);
 
             Assert.Equal(opens, await check);

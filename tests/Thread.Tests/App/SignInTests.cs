@@ -1,14 +1,9 @@
-using System;
 using Xunit;
 
 namespace Thread.Tests.App
 {
     public class SignInTests
     {
-        private static readonly string ConfigPassword = (((int)DateTime.Now.DayOfWeek + 1) * 7).ToString();
-
-        private const string OpenHiddenConfig = "tap thread_logo.svg\ntap thread_logo.svg\ntap thread_logo.svg\nwait Enter the config password\n";
-
         [Fact]
         public void Sign_in_cancels_refuses_a_wrong_password_then_saves_the_user_and_sets_up_a_pin()
         {
@@ -50,8 +45,8 @@ namespace Thread.Tests.App
         {
             var phone = new DeviceRun();
             var output = phone.Run(
-                OpenHiddenConfig + "type Input 1\ntap OK\nshow\n" +
-                OpenHiddenConfig + $"type Input {ConfigPassword}\ntap OK\nwait Environment Configuration\nselect QA\nshow\n" +
+                DeviceRun.OpenHiddenConfig("1") + "show\n" +
+                DeviceRun.OpenHiddenConfig(DeviceRun.ConfigPassword) + "wait Environment Configuration\nselect QA\nshow\n" +
                 "tap Save\nwait page: LandingScreenPage\nshow\n");
             var shows = DeviceRun.Shows(output);
 
@@ -60,7 +55,7 @@ namespace Thread.Tests.App
             Assert.Contains("entry: \"PWA URL:\" = \"https://qa-app.example/\"", shows[1]);
             Assert.StartsWith("page: LandingScreenPage", shows[2]);
 
-            var reopened = phone.Run(OpenHiddenConfig + $"type Input {ConfigPassword}\ntap OK\nwait Environment Configuration\nshow\n");
+            var reopened = phone.Run(DeviceRun.OpenHiddenConfig(DeviceRun.ConfigPassword) + "wait Environment Configuration\nshow\n");
             Assert.Contains("entry: \"PWA URL:\" = \"https://qa-app.example/\"", DeviceRun.Shows(reopened)[0]);
         }
     }
