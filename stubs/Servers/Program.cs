@@ -18,7 +18,8 @@ namespace Servers
 {
     // https 127.0.0.1:443 is routed by host name (names with "sso": sign-in server, with "api": Thread API,
     // others: web app); http localhost:3001 is the web app. Env: SERVERS_CERT_PEM (where the certificate's PEM
-    // goes, default /tmp/thread-servers/cert.pem), TOKEN_LIFETIME_SECONDS (default 3600).
+    // goes, default /tmp/thread-servers/cert.pem; the sign-in server's refresh-tokens.json is kept beside it),
+    // TOKEN_LIFETIME_SECONDS (default 3600).
     public static class Program
     {
         private static readonly string Root = AppContext.BaseDirectory;
@@ -37,9 +38,9 @@ namespace Servers
             });
             var app = builder.Build();
             // The PEM appears once the servers listen, so a waiting script can take it as the ready sign.
-            app.Lifetime.ApplicationStarted.Register(() =>
-                WritePem(cert, Environment.GetEnvironmentVariable("SERVERS_CERT_PEM") ?? "/tmp/thread-servers/cert.pem"));
-            var signIn = new SignInServer(Path.Combine(Root, "users.json"));
+            var pem = Path.GetFullPath(Environment.GetEnvironmentVariable("SERVERS_CERT_PEM") ?? "/tmp/thread-servers/cert.pem");
+            app.Lifetime.ApplicationStarted.Register(() => WritePem(cert, pem));
+            var signIn = new SignInServer(Path.Combine(Root, "users.json"), Path.Combine(Path.GetDirectoryName(pem), "refresh-tokens.json"));
             app.Run(ctx =>
             {
                 var host = ctx.Request.Host.Host;

@@ -34,13 +34,17 @@ namespace Servers
         private readonly string _kid = Guid.NewGuid().ToString("N");
         private readonly User[] _users;
         private readonly int _lifetime = int.TryParse(Environment.GetEnvironmentVariable("TOKEN_LIFETIME_SECONDS"), out var s) ? s : 3600;
-        // Codes and refresh tokens live in memory only: a restart forgets them.
-        private readonly ConcurrentDictionary<string, Grant> _codes = new(), _refreshTokens = new();
+        // Codes live in memory only; the refresh tokens issued are kept in the tokens file too, so they outlive a restart.
+        private readonly ConcurrentDictionary<string, Grant> _codes = new(), _refreshTokens;
+        private readonly string _tokensFile;
 
-        public SignInServer(string usersFile)
+        public SignInServer(string usersFile, string tokensFile)
         {
             _users = JsonSerializer.Deserialize<User[]>(File.ReadAllText(usersFile),
                 new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower });
+            _tokensFile = tokensFile;
+            _refreshTokens = File.Exists(tokensFile)
+                ? JsonSerializer.Deserialize<ConcurrentDictionary<string, Grant>>(File.ReadAllText(tokensFile)) : new();
         }
 
         public Task Handle(HttpContext ctx)
@@ -190,6 +194,11 @@ namespace Servers
                 var refresh = NewId();
                 _refreshTokens[refresh] = grant;
                 response["refresh_token"] = refresh;
+                // Written after every issue, which also follows every use of one.
+                lock (_refreshTokens)
+                {
+                    File.WriteAllText(_tokensFile, JsonSerializer.Serialize(_refreshTokens));
+                }
             }
             await ctx.Response.WriteAsJsonAsync(response);
         }

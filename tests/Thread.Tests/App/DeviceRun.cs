@@ -15,24 +15,37 @@ namespace Thread.Tests.App
     {
         public string Home { get; } = Path.Combine(Path.GetTempPath(), "thread-phone-" + Guid.NewGuid().ToString("N"));
 
-        public string Run(string script) => Start(script).Finish();
+        public string Run(string script, bool ownServers = false) => Start(script, ownServers).Finish();
 
-        /// <summary>Starts the device program with the whole script; the test can watch its output meanwhile.</summary>
-        public Running Start(string script)
+        /// <summary>
+        /// Starts the device program with the whole script; the test can watch its output meanwhile. With ownServers
+        /// it runs under its own start of the stand-in servers, as the README's start command does.
+        /// </summary>
+        public Running Start(string script, bool ownServers = false)
         {
             Directory.CreateDirectory(Home);
             var bin = AppContext.BaseDirectory;
-            var start = new ProcessStartInfo("dotnet")
+            var root = new DirectoryInfo(bin);
+            while (ownServers && !File.Exists(Path.Combine(root.FullName, "stubs", "with-servers.sh")))
+            {
+                root = root.Parent;
+            }
+            var start = new ProcessStartInfo(ownServers ? Path.Combine(root.FullName, "stubs", "with-servers.sh") : "dotnet")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 WorkingDirectory = Home
             };
-            foreach (var argument in new[] { "exec", "--runtimeconfig", bin + "Thread.Tests.runtimeconfig.json", "--depsfile", bin + "Thread.Tests.deps.json", bin + "AndroidDevice.dll" })
+            // The servers are built and run in the tests' own HOME; the device program gets the phone's.
+            var device = new[] { "exec", "--runtimeconfig", bin + "Thread.Tests.runtimeconfig.json", "--depsfile", bin + "Thread.Tests.deps.json", bin + "AndroidDevice.dll" };
+            foreach (var argument in ownServers ? new[] { "env", "HOME=" + Home, "dotnet" }.Concat(device) : device)
             {
                 start.ArgumentList.Add(argument);
             }
-            start.Environment["HOME"] = Home;
+            if (!ownServers)
+            {
+                start.Environment["HOME"] = Home;
+            }
             var running = new Running(Process.Start(start));
             running.Process.StandardInput.Write(script.Replace("\r", ""));
             running.Process.StandardInput.Close();

@@ -23,16 +23,22 @@ namespace Thread.Tests.App
             Assert.Contains("Load Configuration {OrganizationId: a6d0e4f2-1b3c-4d5e-8f70-9a1b2c3d4e51}", output);
         }
 
+        /// <summary>
+        /// Each run starts its own servers, as the README's start command does, so the README's test command runs
+        /// this in a pass of its own, without servers up.
+        /// </summary>
         [Fact]
+        [Trait("Servers", "own")]
         public void Restart_refreshes_a_signed_in_users_token_and_asks_for_the_pin_unless_offline()
         {
             var phone = new DeviceRun();
-            phone.Run(DeviceRun.SignIn() + "wait Please setup a pincode.\n");
+            Assert.Contains("wait: \"web:\" seen", phone.Run(DeviceRun.ToMainPage(), ownServers: true));
 
-            var restart = phone.Run("wait Please setup a pincode.\nshow\nnetwork off\n");
+            var restart = phone.Run("wait Welcome Back\nshow\nnetwork off\n", ownServers: true);
             Assert.Contains("Successful Token Refresh", restart);
             Assert.StartsWith("page: PinCodePage", DeviceRun.Shows(restart)[0]);
 
+            // Offline, the app asks no server.
             var offline = phone.Run("wait No Network Access\nshow\n");
             var screen = DeviceRun.Shows(offline)[0];
             Assert.StartsWith("page: LandingScreenPage", screen);
