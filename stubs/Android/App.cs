@@ -47,8 +47,6 @@ namespace Android.Content.PM
 
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0
     }
 
     public enum LaunchMode
@@ -99,11 +97,8 @@ namespace Android.Provider
 
 namespace Java.Lang
 {
-    public class Object : IDisposable
+    public class Object
     {
-        public void Dispose()
-        {
-        }
     }
 }
 

@@ -56,18 +56,8 @@ namespace Xamarin.Forms
             }
         }
 
-        // Android's text sizes in scaled pixels.
-        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
-        {
-            NamedSize.Micro => 10,
-            NamedSize.Caption => 12,
-            NamedSize.Body or NamedSize.Subtitle => 16,
-            NamedSize.Medium => 17,
-            NamedSize.Large => 22,
-            NamedSize.Title => 24,
-            NamedSize.Header => 96,
-            _ => 14
-        };
+        // Android's default text size in scaled pixels; the app sets numeric sizes only.
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
 
         public Color GetNamedColor(string name) => Color.Default;
 

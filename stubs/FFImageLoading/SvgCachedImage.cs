@@ -9,13 +9,6 @@ namespace FFImageLoading.Svg.Forms
     }
 }
 
-namespace FFImageLoading.Forms
-{
-    public class CachedImage : Image
-    {
-    }
-}
-
 namespace FFImageLoading.Forms.Platform
 {
     public static class CachedImageRenderer

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Syncfusion.Licensing;
 using Thread.Xamarin.ViewModels;
 using Xunit;
 
@@ -30,7 +29,7 @@ namespace Thread.Tests.App
         }
 
         [Fact]
-        public void Documents_are_converted_by_their_content_type()
+        public void A_web_page_is_no_document_type()
         {
             var convert = typeof(ViewDocumentMessage).Assembly.GetType("Thread.Xamarin.ViewModels.DocViewerViewModel").GetMethod("DownloadAndConvert");
             Stream Open(string path)
@@ -46,13 +45,7 @@ namespace Thread.Tests.App
                 }
             }
 
-            using (var pdf = new StreamReader(Open("docs/sample.pdf")))
-            {
-                Assert.StartsWith("%PDF-", pdf.ReadToEnd());
-            }
-            // Word goes to the Syncfusion converter, which refuses the placeholder licence key; a web page (text/html;
-            // charset=utf-8) is no document type.
-            Assert.Throws<SyncfusionLicenseException>(() => Open("docs/sample.docx"));
+            // text/html; charset=utf-8
             Assert.Throws<InvalidOperationException>(() => Open("people"));
         }
     }

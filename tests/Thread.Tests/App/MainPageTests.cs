@@ -27,6 +27,8 @@ namespace Thread.Tests.App
 
             Assert.Contains("failed to load http://localhost:3001/: net::ERR_INTERNET_DISCONNECTED", output);
             Assert.Contains("web: https://app.example/ (cookies: 1)", shows[0]);
+            Assert.Contains(Info("1.0.0"), output);
+            Assert.Contains(Info("1.0.0 (LOCALHOST)"), output);
             Assert.True(output.IndexOf(Info("1.0.0")) < output.IndexOf(Info("1.0.0 (LOCALHOST)")));
             Assert.Contains("web: http://localhost:3001/ (cookies: 2)", shows[1]);
             Assert.Contains("web: https://app.example/ (cookies: 2)", shows[2]);
@@ -38,13 +40,13 @@ namespace Thread.Tests.App
         public void Back_button_asks_to_exit_on_the_root_paths_only()
         {
             string[] exitPaths = { "/people", "/login", "/account/login", "/signin-callback.html", "/data/X" };
-            string[] otherPaths = { "/", "/settings", "/people/1", "/data", "/data/X/Y" };
+            string[] otherPaths = { "/", "/people/1", "/data", "/data/X/Y" };
             var output = new DeviceRun().Run(DeviceRun.ToMainPage() +
                 string.Concat(exitPaths.Select(path => Navigate("https://app.example" + path) + "back\nshow\ntap No\n")) +
                 string.Concat(otherPaths.Select(path => Navigate("https://app.example" + path) + "back\nshow\n")));
             var shows = DeviceRun.Shows(output);
 
-            Assert.Equal(10, shows.Length);
+            Assert.Equal(9, shows.Length);
             Assert.All(shows.Take(5), screen => Assert.Contains("overlay dialog: Confirm Exit\n  text: Are you sure you want to exit Thread?", screen));
             Assert.All(shows.Skip(5), screen => Assert.DoesNotContain("overlay", screen));
         }

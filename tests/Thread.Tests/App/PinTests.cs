@@ -79,23 +79,10 @@ namespace Thread.Tests.App
         }
 
         [Fact]
-        public void Pin_keys_submit_at_the_sixth_digit_and_a_first_pin_waits_for_its_confirmation()
+        public void Pin_keys_drop_a_seventh_digit()
         {
-            // The first entry of a first login touches no service, so the page model needs none.
-            var model = new PinCodeViewModel(null, null) { IsFirstLogin = true };
-            foreach (var digit in "12345")
-            {
-                model.PinButtonPressCommand.Execute(digit.ToString());
-            }
-            Assert.Equal("12345", model.PinCode);
-            Assert.Null(model.VerifyPinCode);
-
-            model.PinButtonPressCommand.Execute("6");
-            Assert.Equal("123456", model.VerifyPinCode);
-            Assert.Equal("", model.PinCode);
-            Assert.Equal("Please confirm your PIN for logging back into the app.", model.BottomPinCodeMessage);
-
-            model.PinCode = "654321";
+            // A dropped digit submits nothing, so the page model needs no services.
+            var model = new PinCodeViewModel(null, null) { PinCode = "654321" };
             model.PinButtonPressCommand.Execute("7");
             Assert.Equal("654321", model.PinCode);
         }

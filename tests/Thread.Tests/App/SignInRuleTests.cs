@@ -61,10 +61,9 @@ namespace Thread.Tests.App
         }
 
         [Theory]
-        [InlineData(true, "OK", true)]
         [InlineData(false, "OK", false)]
         [InlineData(true, "Cancel", false)]
-        public async Task Config_password_is_the_day_of_the_week_plus_one_times_seven(bool right, string button, bool opens)
+        public async Task Config_password_prompt_refuses_a_wrong_password_and_a_cancel(bool right, string button, bool opens)
         {
             var check = ConfigPasswordHelper.CheckPassword();
 

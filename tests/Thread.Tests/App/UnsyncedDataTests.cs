@@ -36,14 +36,15 @@ namespace Thread.Tests.App
             var output = new DeviceRun().Run(DeviceRun.ToMainPage() + QueueLink +
                 logout + "wait You have unsynced data 30\nshow\ntap No\nshow\n" +
                 logout + "wait You have unsynced data 30\ntap Yes\nwait page: LandingScreenPage 30\n" +
-                DeviceRun.SignIn("bob", "bob-pass-2") + "wait Please setup a pincode. 30\n");
+                DeviceRun.SignIn("bob", "bob-pass-2") + "wait Please setup a pincode. 30\nshow\n");
             var shows = DeviceRun.Shows(output);
 
             Assert.Contains("overlay dialog: Warning\n  text: You have unsynced data on your device. Please continue to sync your data.", shows[0]);
             Assert.StartsWith("page: MainPage", shows[1]);
             Assert.DoesNotContain("overlay", shows[1]);
-            // The data went with the logout, so the next user is not warned of it.
-            Assert.DoesNotContain("Another user has unsynced data", output);
+            // The data went with the logout, so no warning stops the next user before the PIN setup.
+            Assert.StartsWith("page: PinCodePage", shows[2]);
+            Assert.DoesNotContain("overlay dialog", shows[2]);
         }
     }
 }

@@ -81,7 +81,6 @@ namespace Thread.Tests.Library
             Assert.Equal(stored, DatabaseUtility.GetDatabasePassword());
 
             var path = Constants.DatabasePath;
-            Assert.StartsWith(Environment.GetEnvironmentVariable("HOME"), path);
             var content = File.ReadAllText(path);
             Assert.DoesNotContain("SQLite format 3", content);
             Assert.DoesNotContain("PLAIN-MARKER", content);

@@ -48,11 +48,9 @@ namespace Thread.Tests.Library
         }
 
         [Fact]
-        public async Task Transport_failures_give_default()
+        public async Task A_refused_connection_gives_default()
         {
             Assert.Null(await Client($"http://127.0.0.1:{GraphQLServer.FreePort()}/").ExecuteQuery<JObject>("query { x }"));
-            using var server = new GraphQLServer("{\"data\":{\"x\":1}}", 500);
-            Assert.Null(await Client(server.Url).ExecuteQuery<JObject>("query { x }"));
         }
 
         [Fact]

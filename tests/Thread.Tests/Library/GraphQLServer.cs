@@ -9,12 +9,12 @@ using System.Threading.Tasks;
 
 namespace Thread.Tests.Library
 {
-    // A local HTTP endpoint that records each request and answers every one with the same status and body.
+    // A local HTTP endpoint that records each request and answers every one with the same body.
     internal sealed class GraphQLServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
 
-        public GraphQLServer(string reply, int status = 200)
+        public GraphQLServer(string reply)
         {
             Url = $"http://127.0.0.1:{FreePort()}/Api/GraphQL/";
             _listener.Prefixes.Add(Url);
@@ -27,7 +27,6 @@ namespace Thread.Tests.Library
                     using var reader = new StreamReader(context.Request.InputStream);
                     Requests.Add((context.Request.HttpMethod, context.Request.Headers, await reader.ReadToEndAsync()));
                     var bytes = Encoding.UTF8.GetBytes(reply);
-                    context.Response.StatusCode = status;
                     context.Response.ContentType = "application/json";
                     await context.Response.OutputStream.WriteAsync(bytes);
                     context.Response.Close();
