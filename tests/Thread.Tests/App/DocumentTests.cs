@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Thread.Xamarin.ViewModels;
@@ -32,21 +31,11 @@ namespace Thread.Tests.App
         public void A_web_page_is_no_document_type()
         {
             var convert = typeof(ViewDocumentMessage).Assembly.GetType("Thread.Xamarin.ViewModels.DocViewerViewModel").GetMethod("DownloadAndConvert");
-            Stream Open(string path)
-            {
-                var message = new ViewDocumentMessage { Url = "https://app.example/" + path, Authorization = "Bearer token", Organization = "org-1" };
-                try
-                {
-                    return (Stream)convert.Invoke(null, new object[] { message });
-                }
-                catch (TargetInvocationException e)
-                {
-                    throw e.InnerException;
-                }
-            }
+            // The web app's pages come as text/html; charset=utf-8.
+            var message = new ViewDocumentMessage { Url = "https://app.example/people", Authorization = "Bearer token", Organization = "org-1" };
 
-            // text/html; charset=utf-8
-            Assert.Throws<InvalidOperationException>(() => Open("people"));
+            var error = Assert.Throws<TargetInvocationException>(() => convert.Invoke(null, new object[] { message }));
+            Assert.IsType<InvalidOperationException>(error.InnerException);
         }
     }
 }
