@@ -70,13 +70,7 @@ namespace Thread.Tests.Library
             var db = await LazyDatabaseProxy.Instance;
             await db.SaveAsync(new KeyValueCacheModel { Id = "secret", Value = "PLAIN-MARKER" });
 
-            // The proxy stores its new password without waiting for it.
             var stored = await SecureStorage.GetAsync(Constants.DB_PASSWORD_KEY);
-            for (var i = 0; stored == null && i < 50; i++)
-            {
-                await Task.Delay(100);
-                stored = await SecureStorage.GetAsync(Constants.DB_PASSWORD_KEY);
-            }
             Assert.NotNull(stored);
             Assert.Equal(stored, DatabaseUtility.GetDatabasePassword());
 
@@ -89,8 +83,24 @@ namespace Thread.Tests.Library
             {
                 Assert.Equal("PLAIN-MARKER", right.Table<KeyValueCacheModel>().First(x => x.Id == "secret").Value);
             }
-            using var wrong = new SQLiteConnection(new SQLiteConnectionString(path, SQLiteOpenFlags.ReadOnly, true, "wrong"));
-            Assert.Throws<SQLiteException>(() => wrong.Table<KeyValueCacheModel>().Count());
+            using (var wrong = new SQLiteConnection(new SQLiteConnectionString(path, SQLiteOpenFlags.ReadOnly, true, "wrong")))
+            {
+                Assert.Throws<SQLiteException>(() => wrong.Table<KeyValueCacheModel>().Count());
+            }
+
+            // On a phone whose secure storage cannot be written, a new password is not handed out to be lost.
+            var home = Environment.GetEnvironmentVariable("HOME");
+            var phone = Path.Combine(home, "phone-with-broken-storage");
+            Directory.CreateDirectory(Path.Combine(phone, ".android-device", "secure-storage.json"));
+            Environment.SetEnvironmentVariable("HOME", phone);
+            try
+            {
+                Assert.Throws<UnauthorizedAccessException>(() => DatabaseUtility.GetDatabasePassword());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", home);
+            }
         }
     }
 }

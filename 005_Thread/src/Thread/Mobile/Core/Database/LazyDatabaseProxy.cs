@@ -40,6 +40,7 @@ namespace Thread.Mobile.Core.Database
                 var filePath = Constants.DatabasePath;
                 if (System.IO.File.Exists(filePath))
                 {
+                    SqlConnection?.Dispose();
                     System.IO.File.Delete(filePath);
                     var instance = new LazyDatabaseProxy();
                     SqlConnection.CreateTables(CreateFlags.None, DatabaseUtility.GetDatabaseTypes().ToArray());

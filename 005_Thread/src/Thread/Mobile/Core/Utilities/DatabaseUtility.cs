@@ -16,7 +16,7 @@ namespace Thread.Mobile.Core.Utilities
             if (password == null)
             {
                 password = Guid.NewGuid().ToString();
-                Task.Run(() => SecureStorage.SetAsync(Constants.DB_PASSWORD_KEY, password));
+                Task.Run(() => SecureStorage.SetAsync(Constants.DB_PASSWORD_KEY, password)).GetAwaiter().GetResult();
             }
 
             return password;
