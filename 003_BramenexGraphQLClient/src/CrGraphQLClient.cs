@@ -58,19 +58,22 @@ namespace Bramenex.GraphQL.Client
             }
             catch (SocketException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
 
-            // Any thrown failure leaves response null, so the caller gets default(TResponse)
-            // instead of an exception.
+            // Any thrown failure reaches the caller, so a failure is told apart from an empty
+            // reply.
             return HandleGraphQLResponse(response);
         }
 
 
         private void CreateGraphQLHttpClient(string apiUrl)
         {
+            GraphQLHttpClient?.Dispose();
             GraphQLHttpClient = new GraphQLHttpClient(apiUrl, new NewtonsoftJsonSerializer());
         }
 

@@ -8,7 +8,7 @@ using GraphQL.Client.Serializer.Newtonsoft;
 
 namespace GraphQL.Client.Http
 {
-    public class GraphQLHttpClient
+    public class GraphQLHttpClient : IDisposable
     {
         private readonly Uri _endPoint;
         private readonly NewtonsoftJsonSerializer _serializer;
@@ -33,5 +33,7 @@ namespace GraphQL.Client.Http
             response.EnsureSuccessStatusCode();
             return _serializer.DeserializeResponse<T>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
         }
+
+        public void Dispose() => HttpClient.Dispose();
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Bramenex.GraphQL.Client;
 using Newtonsoft.Json.Linq;
@@ -48,9 +49,9 @@ namespace Thread.Tests.Library
         }
 
         [Fact]
-        public async Task A_refused_connection_gives_default()
+        public async Task A_refused_connection_throws()
         {
-            Assert.Null(await Client($"http://127.0.0.1:{GraphQLServer.FreePort()}/").ExecuteQuery<JObject>("query { x }"));
+            await Assert.ThrowsAsync<HttpRequestException>(() => Client($"http://127.0.0.1:{GraphQLServer.FreePort()}/").ExecuteQuery<JObject>("query { x }"));
         }
 
         [Fact]
