@@ -142,13 +142,15 @@ namespace Thread.Xamarin.Helpers
 
         public async void Execute(object parameter)
         {
+            // A tap while an execution is still awaiting returns here, before the finally below
+            // could let a further tap run alongside it.
+            if (!_canExecute)
+            {
+                return;
+            }
+
             try
             {
-                if (!_canExecute)
-                {
-                    return;
-                }
-
                 _canExecute = false;
                 await _executable(parameter);
             }

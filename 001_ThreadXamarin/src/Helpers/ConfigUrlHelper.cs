@@ -108,7 +108,9 @@ namespace Thread.Xamarin.Helpers
         private static PwaUrl GetCurrentPwaUrl()
         {
             var appUrl = Preferences.Get("BASE_URL_KEY", DefaultUrl);
-            if (appUrl.Contains("legacy"))
+            // A legacy URL, or one typed on the hidden page that no entry knows, goes back to the
+            // default, since every caller needs the entry's URLs.
+            if (appUrl.Contains("legacy") || PwaUrls.All(u => u.Url != appUrl))
             {
                 Preferences.Set("BASE_URL_KEY", DefaultUrl);
                 appUrl = Preferences.Get("BASE_URL_KEY", DefaultUrl);

@@ -31,11 +31,13 @@ namespace Thread.Xamarin.Helpers
 
             try
             {
-                // The client is shared, so this header changes every request on it, including ones
-                // already in flight from other calls.
-                _client.DefaultRequestHeaders.Authorization =  new AuthenticationHeaderValue("Bearer", token);
+                // The client is shared, so the token goes on this request alone, not on the client's
+                // default headers that other calls' requests read too.
+                using var request = new HttpRequestMessage(HttpMethod.Get, imageUrl);
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                using var response = await _client.SendAsync(request);
 
-                return await _client.GetByteArrayAsync(imageUrl);
+                return await response.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync();
             }
             catch (Exception)
             {

@@ -169,7 +169,7 @@ namespace Thread.Xamarin.Managers
             {
                 var mi = deleteAllMethod.MakeGenericMethod(type);
                 var db = await LazyDatabaseProxy.Instance;
-                await Task.Run(() => mi.Invoke(db, null));
+                await Task.Run(() => (Task)mi.Invoke(db, null));
             }
         }
 

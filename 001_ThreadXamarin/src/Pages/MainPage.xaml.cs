@@ -40,9 +40,10 @@ namespace Thread.Xamarin.Pages
 
         private void WebViewElement_Navigated(object sender, WebNavigatedEventArgs e)
         {
-            // Any failed load falls back to the default URL, and the environment label is looked
+            // Any failed load but the default URL's own falls back to the default URL (reloading a
+            // failed default URL would fail again, endlessly), and the environment label is looked
             // up from the matching configured URL, null when none matches.
-            if (e.Result != WebNavigationResult.Success)
+            if (e.Result != WebNavigationResult.Success && e.Url != ConfigUrlHelper.DefaultUrl)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -80,11 +81,11 @@ namespace Thread.Xamarin.Pages
             _currentUrl = e.CurrentUrl;
         }
 
-        private void SizeChangedHandler(object sender, EventArgs eventArgs)
+        private async void SizeChangedHandler(object sender, EventArgs eventArgs)
         {
-            // Blocks the calling thread for 250 ms before the web view is resized to the page's
-            // new size.
-            System.Threading.Thread.Sleep(250);
+            // Waits 250 ms, without blocking the calling (main) thread, before the web view is
+            // resized to the page's new size.
+            await System.Threading.Tasks.Task.Delay(250);
             Device.BeginInvokeOnMainThread(() =>
             {
                 webViewElement.HeightRequest = Height;
@@ -115,10 +116,13 @@ namespace Thread.Xamarin.Pages
                                                                 .FirstOrDefault();
             }
 
-            // Handlers are added on every appearance without being removed here, so repeated
-            // appearances attach them more than once.
+            // Handlers are added on every appearance, each removed first, so repeated appearances
+            // attach them once.
+            SizeChanged -= SizeChangedHandler;
             SizeChanged += SizeChangedHandler;
+            webViewElement.Navigating -= WebViewElement_Navigating;
             webViewElement.Navigating += WebViewElement_Navigating;
+            webViewElement.Navigated -= WebViewElement_Navigated;
             webViewElement.Navigated += WebViewElement_Navigated;
         }
 
@@ -206,7 +210,7 @@ namespace Thread.Xamarin.Pages
         {
             if (confirmed)
             {
-                Process.GetCurrentProcess().CloseMainWindow();
+                Process.GetCurrentProcess().Kill();
             }
         }
     }

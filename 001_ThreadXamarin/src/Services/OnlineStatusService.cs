@@ -50,7 +50,6 @@ namespace Thread.Xamarin.Services
             var baseUri = new Uri(ConfigUrlHelper.GetBaseUrl());
 
             _backgroundAuthenticationRefreshService.AccessTokenStatusChanged += OnAccessTokenStatusChanged;
-            // This handler is not removed in StopService, so each start attaches it again.
             CrossConnectivity.Current.ConnectivityChanged += OnCurrentOnConnectivityChanged;
 
             _checkConnectionTimer.Elapsed += OnCheckConnectionTimerElapsed;
@@ -69,6 +68,7 @@ namespace Thread.Xamarin.Services
         public void StopService()
         {
             _backgroundAuthenticationRefreshService.AccessTokenStatusChanged -= OnAccessTokenStatusChanged;
+            CrossConnectivity.Current.ConnectivityChanged -= OnCurrentOnConnectivityChanged;
             _checkConnectionTimer.Stop();
             _checkConnectionTimer.Elapsed -= OnCheckConnectionTimerElapsed;
         }

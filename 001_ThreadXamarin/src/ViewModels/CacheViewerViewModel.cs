@@ -102,10 +102,6 @@ namespace Thread.Xamarin.ViewModels
                                                 ? new Rectangle(0, 20, 0, 0)
                                                 : Rectangle.Empty
                            });
-
-                           // The file is removed once RequestAsync returns, so each share rewrites
-                           // it from the current CacheDataString.
-                           File.Delete(filePath);
                        }));
             }
         }
@@ -130,6 +126,15 @@ namespace Thread.Xamarin.ViewModels
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
             await SetCacheData();
+        }
+
+        /// <summary>
+        /// The shared file is removed when the page goes, not once RequestAsync returns, since the
+        /// share target may read it later; each share rewrites it from the current CacheDataString.
+        /// </summary>
+        protected override void ViewIsDisappearing(object sender, EventArgs e)
+        {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), CACHE_FILE_NAME));
         }
 
         private async Task SetCacheData()

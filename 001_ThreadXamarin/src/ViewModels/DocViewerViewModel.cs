@@ -46,7 +46,7 @@ namespace Thread.Xamarin.ViewModels
         /// </summary>
         public static Stream DownloadAndConvert(ViewDocumentMessage message)
         {
-            var webClient = new WebClient
+            using var webClient = new WebClient
             {
                 Headers =
                 {
@@ -56,7 +56,7 @@ namespace Thread.Xamarin.ViewModels
             };
 
             var fileUri = new Uri(message.Url);
-            var dataStream = webClient.OpenRead(fileUri);
+            using var dataStream = webClient.OpenRead(fileUri);
 
             // WebClient overrides some states on the data stream so this should be copied before doing anything else
             var dataStreamClone = new MemoryStream();

@@ -216,8 +216,9 @@ namespace Thread.Xamarin.ViewModels
             }
             catch (Exception ex)
             {
-                // Any failure after SSO succeeds logs the user out again so no half-signed-in
-                // session remains.
+                // Any failure after SSO succeeds hides the progress dialog and logs the user out
+                // again so no half-signed-in session remains.
+                _dialogHelper.HideDialog();
                 await _userManager.LogoutCurrentUser(false);
                 await CoreMethods.DisplayAlert(Resource.Error, string.Format(Resource.LoginFailedWithException, ex), Resource.Ok);
             }

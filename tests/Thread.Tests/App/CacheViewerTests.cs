@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -19,8 +20,13 @@ namespace Thread.Tests.App
             Assert.StartsWith("page: CacheViewerPage", empty);
             Assert.Contains("label: 0\neditor: No data in cache", empty);
 
-            var output = phone.Run("wait Cache Data 30\ntap Cache Data\nwait \"Value\": \"[1,2]\"\nshow\n" +
-                "tap Copy\nwait [Clipboard]\ntap Share\nwait [Share]\ntap Refresh\nshow\n");
+            var running = phone.Start("wait Cache Data 30\ntap Cache Data\nwait \"Value\": \"[1,2]\"\nshow\n" +
+                "tap Copy\nwait [Clipboard]\ntap Share\nwait [Share]\nwait the page to close 3\ntap Refresh\nshow\n");
+            // The shared file stays for the share target while the page is shown, and goes with the page.
+            Assert.True(running.WaitFor("[Share]"));
+            Assert.Single(Directory.GetFiles(phone.Home, "cacheFile.json", SearchOption.AllDirectories));
+            var output = running.Finish();
+            Assert.Empty(Directory.GetFiles(phone.Home, "cacheFile.json", SearchOption.AllDirectories));
             var shows = DeviceRun.Shows(output);
             var lines = shows[0].Split('\n');
             var json = lines.Single(l => l.StartsWith("editor: ["))[8..^11].Replace("\\n", "\n");

@@ -41,7 +41,7 @@ namespace Thread.Tests.App
         }
 
         [Fact]
-        public void Environment_follows_the_saved_url_and_a_legacy_url_resets_to_production()
+        public void Environment_follows_the_saved_url_and_a_legacy_or_unknown_url_resets_to_production()
         {
             try
             {
@@ -50,14 +50,35 @@ namespace Thread.Tests.App
                 Assert.Equal("https://qa-sso.example/", ConfigUrlHelper.GetCurrentSsoUrl());
                 Assert.Equal("https://qa-api.example/Api/GraphQL", ConfigUrlHelper.GetCurrentApiUrl());
 
-                Preferences.Set("BASE_URL_KEY", "https://legacy.example/");
-                Assert.Equal("", ConfigUrlHelper.GetCurrentEnvironment());
-                Assert.Equal("https://app.example/", Preferences.Get("BASE_URL_KEY", null));
+                foreach (var url in new[] { "https://legacy.example/", "https://my-pwa.example/" })
+                {
+                    Preferences.Set("BASE_URL_KEY", url);
+                    Assert.Equal("", ConfigUrlHelper.GetCurrentEnvironment());
+                    Assert.Equal("https://app.example/", Preferences.Get("BASE_URL_KEY", null));
+                }
             }
             finally
             {
                 Preferences.Set("BASE_URL_KEY", ConfigUrlHelper.DefaultUrl);
             }
+        }
+
+        [Fact]
+        public void Taps_on_log_in_while_a_sign_in_is_running_are_dropped()
+        {
+            var signIn = new TaskCompletionSource<bool>();
+            var runs = 0;
+            var logIn = new CanExecuteCommand(async () =>
+            {
+                runs++;
+                await signIn.Task;
+            });
+
+            logIn.Execute(null);
+            logIn.Execute(null);
+            logIn.Execute(null);
+            signIn.SetResult(true);
+            Assert.Equal(1, runs);
         }
 
         [Theory]

@@ -15,6 +15,9 @@ namespace Thread.Tests.App
             var output = new DeviceRun().Run(DeviceRun.ToMainPage() + "wait refresh-xamarin-auth-token 60\n");
 
             Assert.Contains("[Analytics] Background Token Refresh - Successful Attempt.", output);
+            // Listeners see the token go to Refreshing and back to Valid, so the web app is told the online state at each.
+            var refresh = output.Substring(output.LastIndexOf("[Analytics] Starting Background Token Refresh"));
+            Assert.Equal(2, refresh.Split("CustomEvent(\"xamarin-online\"").Length - 1);
             Assert.Contains("evaluateJavascript: window.dispatchEvent(new CustomEvent(\"refresh-xamarin-auth-token\", { detail: \"{\\\"access_token\\\":\\\"ey", output);
         }
 
