@@ -83,10 +83,8 @@ namespace Thread.Tests.Library
             {
                 Assert.Equal("PLAIN-MARKER", right.Table<KeyValueCacheModel>().First(x => x.Id == "secret").Value);
             }
-            using (var wrong = new SQLiteConnection(new SQLiteConnectionString(path, SQLiteOpenFlags.ReadOnly, true, "wrong")))
-            {
-                Assert.Throws<SQLiteException>(() => wrong.Table<KeyValueCacheModel>().Count());
-            }
+            using var wrong = new SQLiteConnection(new SQLiteConnectionString(path, SQLiteOpenFlags.ReadOnly, true, "wrong"));
+            Assert.Throws<SQLiteException>(() => wrong.Table<KeyValueCacheModel>().Count());
 
             // On a phone whose secure storage cannot be written, a new password is not handed out to be lost.
             var home = Environment.GetEnvironmentVariable("HOME");
