@@ -11,11 +11,10 @@ namespace Thread.Xamarin.Helpers
         public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default)
         {
             var url = options.StartUrl ?? "";
-            const string callbackUrl = "com.telmevex:/oauthredirect";
             var authResult = await WebAuthenticator.AuthenticateAsync(new WebAuthenticatorOptions
             {
                 Url = new Uri(url),
-                CallbackUrl = new Uri(callbackUrl),
+                CallbackUrl = new Uri(Constants.SSO_CALLBACK_URL),
                 PrefersEphemeralWebBrowserSession = true
             });
 
@@ -53,7 +52,7 @@ namespace Thread.Xamarin.Helpers
                     sessionState = result?.Properties["session_state"];
                 }
             }
-            return "com.telmevex:/oauthredirect" + "#" +$"code={code}&scope={scope}&state={state}&session_state={sessionState}";
+            return Constants.SSO_CALLBACK_URL + "#" + $"code={code}&scope={scope}&state={state}&session_state={sessionState}";
         }
     }
 }

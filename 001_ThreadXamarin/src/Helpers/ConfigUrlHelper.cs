@@ -107,13 +107,13 @@ namespace Thread.Xamarin.Helpers
 
         private static PwaUrl GetCurrentPwaUrl()
         {
-            var appUrl = Preferences.Get("BASE_URL_KEY", DefaultUrl);
+            var appUrl = Preferences.Get(Constants.BASE_URL_KEY, DefaultUrl);
             // A legacy URL, or one typed on the hidden page that no entry knows, goes back to the
             // default, since every caller needs the entry's URLs.
             if (appUrl.Contains("legacy") || PwaUrls.All(u => u.Url != appUrl))
             {
-                Preferences.Set("BASE_URL_KEY", DefaultUrl);
-                appUrl = Preferences.Get("BASE_URL_KEY", DefaultUrl);
+                Preferences.Set(Constants.BASE_URL_KEY, DefaultUrl);
+                appUrl = Preferences.Get(Constants.BASE_URL_KEY, DefaultUrl);
             }
             return PwaUrls.FirstOrDefault(u => u.Url == appUrl);
         }

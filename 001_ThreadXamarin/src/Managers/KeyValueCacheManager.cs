@@ -48,7 +48,7 @@ namespace Thread.Xamarin.Managers
 
         public async Task<bool> UserHasMutationsQueued()
         {
-            var queuedAttempts = await Get("offlineLinkAttemptIds");
+            var queuedAttempts = await Get(Constants.OFFLINE_LINK_ATTEMPT_IDS);
             return queuedAttempts != null && !string.IsNullOrEmpty(queuedAttempts.Value);
         }
     }

@@ -89,7 +89,7 @@ namespace Thread.Xamarin.Managers
 
         public async Task LoadConfiguration()
         {
-            _configuration.BaseUrl = Preferences.Get("BASE_URL_KEY", _configuration.BaseUrl);
+            _configuration.BaseUrl = Preferences.Get(Constants.BASE_URL_KEY, _configuration.BaseUrl);
 
             var user = await GetCurrentUser();
 
@@ -111,7 +111,7 @@ namespace Thread.Xamarin.Managers
 
         public async Task<bool> CurrentUserHasValidSession()
         {
-            return !string.IsNullOrEmpty((await GetCurrentUser())?.PinCode) || Preferences.Get("BIOMETRIC_AUTH_ENABLED", false); 
+            return !string.IsNullOrEmpty((await GetCurrentUser())?.PinCode) || Preferences.Get(Constants.BIOMETRIC_AUTH_ENABLED, false); 
         }
 
         public async Task LoginCurrentUser()
@@ -121,7 +121,7 @@ namespace Thread.Xamarin.Managers
 
         public async Task LogoutCurrentUser(bool clearUserData)
         {
-            Preferences.Set("BIOMETRIC_AUTH_ENABLED", false);
+            Preferences.Set(Constants.BIOMETRIC_AUTH_ENABLED, false);
             await LoadConfiguration();
             var user = await GetCurrentUser();
 

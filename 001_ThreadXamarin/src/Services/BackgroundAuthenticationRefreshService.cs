@@ -157,7 +157,7 @@ namespace Thread.Xamarin.Services
                 Analytics.TrackEvent("Background Token Refresh - Authentication Error");
                 StopService();
                 AbandonToken();
-                MessagingCenter.Send(this, "REFRESH_TOKEN_MESSAGE",
+                MessagingCenter.Send(this, Constants.REFRESH_TOKEN_MESSAGE,
                     false);
                 _isRunning = false;
                 return;
@@ -170,7 +170,7 @@ namespace Thread.Xamarin.Services
             _status = AccessTokenStatus.Valid;
             OnAccessTokenStatusChanged();
 
-            MessagingCenter.Send(this, "REFRESH_TOKEN_MESSAGE", true);
+            MessagingCenter.Send(this, Constants.REFRESH_TOKEN_MESSAGE, true);
             _isRunning = false;
         }
 

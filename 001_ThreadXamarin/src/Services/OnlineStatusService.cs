@@ -15,8 +15,6 @@ namespace Thread.Xamarin.Services
     /// </summary>
     public class OnlineStatusService : IOnlineStatusService
     {
-        private const string ONLINE_STATUS_CHANGE = "ONLINE_STATUS_CHANGE_MESSAGE";
-
         private BackgroundAuthenticationRefreshService _backgroundAuthenticationRefreshService;
         private System.Timers.Timer _checkConnectionTimer = new System.Timers.Timer();
 
@@ -87,7 +85,7 @@ namespace Thread.Xamarin.Services
 
         private async void OnCheckConnectionTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            var baseUri = new Uri(Preferences.Get("BASE_URL_KEY", ConfigUrlHelper.DefaultUrl));
+            var baseUri = new Uri(Preferences.Get(Constants.BASE_URL_KEY, ConfigUrlHelper.DefaultUrl));
             var isBaseUriReachable =
                 await CrossConnectivity.Current.IsRemoteReachable(baseUri, TimeSpan.FromSeconds(10));
             if (isBaseUriReachable != _isInternetReachable)
@@ -108,7 +106,7 @@ namespace Thread.Xamarin.Services
 
         private void OnStatusChanged()
         {
-            MessagingCenter.Send(this, ONLINE_STATUS_CHANGE, CurrentStatus);
+            MessagingCenter.Send(this, Constants.ONLINE_STATUS_CHANGE_MESSAGE, CurrentStatus);
         }
     }
 }

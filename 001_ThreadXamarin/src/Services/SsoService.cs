@@ -182,11 +182,11 @@ namespace Thread.Xamarin.Services
             {
                 Authority = GetSsoUrl(),
                 Browser = new Browser(),
-                ClientId = "ThreadXamarin",
+                ClientId = Constants.SSO_CLIENT_ID,
                 IdentityTokenValidator = new JwtHandlerIdentityTokenValidator(),
-                PostLogoutRedirectUri = "com.telmevex:/oauthpostlogout",
-                RedirectUri  = "com.telmevex:/oauthredirect",
-                Scope = "openid offline_access ThreadApi StitchApi"
+                PostLogoutRedirectUri = Constants.SSO_LOGOUT_CALLBACK_URL,
+                RedirectUri = Constants.SSO_CALLBACK_URL,
+                Scope = Constants.SSO_SCOPE
             });
         }
     }

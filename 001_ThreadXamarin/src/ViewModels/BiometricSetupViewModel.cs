@@ -108,8 +108,8 @@ namespace Thread.Xamarin.ViewModels
                 {
                     // The setup flag is cleared before navigation. NavigateToMainPage also clears
                     // it, so both paths agree.
-                    Preferences.Set("BIOMETRIC_SETUP_ACTIVE", false);
-                    Preferences.Set("BIOMETRIC_AUTH_ENABLED", true);
+                    Preferences.Set(Constants.BIOMETRIC_SETUP_ACTIVE, false);
+                    Preferences.Set(Constants.BIOMETRIC_AUTH_ENABLED, true);
                     await NavigateToMainPage();
                 }
                 else if (authenticationResult.ErrorMessage == "NoFingerprint")
@@ -125,7 +125,7 @@ namespace Thread.Xamarin.ViewModels
                     {
                         // The flag stays true while the user is away in the device settings. It is
                         // cleared only on success or on skip.
-                        Preferences.Set("BIOMETRIC_SETUP_ACTIVE", true);
+                        Preferences.Set(Constants.BIOMETRIC_SETUP_ACTIVE, true);
                         DependencyService.Get<ISettingsService>().OpenBiometricEnrollment();
                     }
                 }
@@ -141,7 +141,7 @@ namespace Thread.Xamarin.ViewModels
 
         async Task NavigateToMainPage()
         {
-            Preferences.Set("BIOMETRIC_SETUP_ACTIVE", false);
+            Preferences.Set(Constants.BIOMETRIC_SETUP_ACTIVE, false);
             await CoreMethods.PushPageModel(typeof(MainViewModel), true);
         }
 
@@ -162,7 +162,7 @@ namespace Thread.Xamarin.ViewModels
                 {
                     _SkipBiometricSetupCommand = new Command(async () =>
                     {
-                        Preferences.Set("BIOMETRIC_SETUP_ACTIVE", false);
+                        Preferences.Set(Constants.BIOMETRIC_SETUP_ACTIVE, false);
                         await CoreMethods.PopPageModel(true, true);
                     });
                 }

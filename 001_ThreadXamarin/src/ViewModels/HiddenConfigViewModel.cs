@@ -66,7 +66,7 @@ namespace Thread.Xamarin.ViewModels
                 // A new command is created on each get, unlike the cached commands elsewhere.
                 return new CanExecuteCommand(async () =>
                 {
-                    Preferences.Set("BASE_URL_KEY", BaseUrl);
+                    Preferences.Set(Constants.BASE_URL_KEY, BaseUrl);
                     // SelectedPwaUrl must be set here; a null selection throws before the page is
                     // popped.
                     _crGraphQlClient.SetApiUrl(SelectedPwaUrl.ApiUrl);

@@ -82,7 +82,7 @@ namespace Thread.Xamarin.ViewModels
         {
             // Both subscriptions are removed in ViewIsDisappearing, so connectivity and token
             // updates reach the page only while the view is shown.
-            MessagingCenter.Instance.Subscribe<OnlineStatusService, OnlineStatus>(this, "ONLINE_STATUS_CHANGE_MESSAGE", (sender, status) =>
+            MessagingCenter.Instance.Subscribe<OnlineStatusService, OnlineStatus>(this, Constants.ONLINE_STATUS_CHANGE_MESSAGE, (sender, status) =>
             {
                 var message = new XamarinOnlineMessage
                 {
@@ -97,7 +97,7 @@ namespace Thread.Xamarin.ViewModels
                 });
             });
 
-            MessagingCenter.Instance.Subscribe<BackgroundAuthenticationRefreshService, bool>(this, "REFRESH_TOKEN_MESSAGE", async (sender, successful) =>
+            MessagingCenter.Instance.Subscribe<BackgroundAuthenticationRefreshService, bool>(this, Constants.REFRESH_TOKEN_MESSAGE, async (sender, successful) =>
             {
                 // A failed token refresh restarts the app without clearing user data, the same
                 // path the page's forced login takes.
@@ -151,8 +151,8 @@ namespace Thread.Xamarin.ViewModels
         {
             base.ViewIsDisappearing(sender, e);
 
-            MessagingCenter.Instance.Unsubscribe<OnlineStatusService>(this, "ONLINE_STATUS_CHANGE_MESSAGE");
-            MessagingCenter.Instance.Unsubscribe<BackgroundAuthenticationRefreshService>(this, "REFRESH_TOKEN_MESSAGE");
+            MessagingCenter.Instance.Unsubscribe<OnlineStatusService>(this, Constants.ONLINE_STATUS_CHANGE_MESSAGE);
+            MessagingCenter.Instance.Unsubscribe<BackgroundAuthenticationRefreshService>(this, Constants.REFRESH_TOKEN_MESSAGE);
         }
 
         private void RegisterAction<T>(string action, Action<IActionData> callback) where T : IActionData
@@ -264,7 +264,7 @@ namespace Thread.Xamarin.ViewModels
             var pwaInfo = data as PwaInfo;
 
             // Throws if the message has no version, because the stored value cannot be null.
-            await SecureStorage.SetAsync("PWA_VERSION_KEY", pwaInfo.Version);
+            await SecureStorage.SetAsync(Constants.PWA_VERSION_KEY, pwaInfo.Version);
 
             Analytics.TrackEvent("PWA Version Info", new Dictionary<string, string> {
                 { "PwaVersion", pwaInfo.Version }

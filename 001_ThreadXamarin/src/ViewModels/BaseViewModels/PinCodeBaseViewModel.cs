@@ -443,7 +443,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
             }
 
             // A setup flow left active in preferences is resumed on open.
-            bool isSetupActive = Preferences.Get("BIOMETRIC_SETUP_ACTIVE", false);
+            bool isSetupActive = Preferences.Get(Constants.BIOMETRIC_SETUP_ACTIVE, false);
             if (isSetupActive)
             {
                 await NavigateToBiometricSetupPage(true);
@@ -575,7 +575,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
                 // instead.
                 if (result.ErrorMessage.ToLower() == "nofingerprint")
                 {
-                    Preferences.Set("BIOMETRIC_AUTH_ENABLED", false);
+                    Preferences.Set(Constants.BIOMETRIC_AUTH_ENABLED, false);
                     ShowBiometricSetupButton = true;
                 }
             }
@@ -596,7 +596,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
         /// </summary>
         private async Task CheckHasBiometricLoginEnabled()
         {
-            HasBiometricLoginEnabled = Preferences.Get("BIOMETRIC_AUTH_ENABLED", false);
+            HasBiometricLoginEnabled = Preferences.Get(Constants.BIOMETRIC_AUTH_ENABLED, false);
             if (HasBiometricLoginEnabled)
             {
                 FingerprintAvailability status =
@@ -604,7 +604,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
                 if (status == FingerprintAvailability.NoFingerprint)
                 {
                     HasBiometricLoginEnabled = false;
-                    Preferences.Set("BIOMETRIC_AUTH_ENABLED", false);
+                    Preferences.Set(Constants.BIOMETRIC_AUTH_ENABLED, false);
                     ShowBiometricSignInButton = false;
                     ShowBiometricSetupButton = true;
                 }
