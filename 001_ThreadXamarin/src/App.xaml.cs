@@ -77,7 +77,6 @@ namespace Thread.Xamarin
             FreshIOC.Container.Register<IAuthenticationManager, AuthenticationManager>().AsSingleton();
            
             FreshIOC.Container.Register<IKeyValueCacheManager, KeyValueCacheManager>().AsSingleton();
-            FreshIOC.Container.Register<IConnectivity, ConnectivityImplementation>();
             FreshIOC.Container.Register<IOnlineStatusService, OnlineStatusService>().AsSingleton();
             FreshIOC.Container.Register<UserProxy, UserProxy>().AsSingleton();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using GraphQL;
 using GraphQL.Client.Http;
@@ -51,22 +50,9 @@ namespace Bramenex.GraphQL.Client
                 Variables = variables
             };
 
-            GraphQLResponse<TResponse> response = null;
-            try
-            {
-                response = await GraphQLHttpClient.SendQueryAsync<TResponse>(request);
-            }
-            catch (SocketException)
-            {
-                throw;
-            }
-            catch (Exception)
-            {
-                throw;
-            }
-
             // Any thrown failure reaches the caller, so a failure is told apart from an empty
             // reply.
+            var response = await GraphQLHttpClient.SendQueryAsync<TResponse>(request);
             return HandleGraphQLResponse(response);
         }
 

@@ -18,7 +18,7 @@ namespace Thread.Xamarin.Helpers
                 PrefersEphemeralWebBrowserSession = true
             });
 
-                var authorizeResponse = ParseAuthenticatorResult(authResult);
+            var authorizeResponse = ParseAuthenticatorResult(authResult);
 
             return new BrowserResult
             {

@@ -27,9 +27,7 @@ namespace Thread.Xamarin.Services
                 // The attempt event is sent before the call, so attempts minus failures in
                 // analytics counts the calls that returned without throwing.
                 Analytics.TrackEvent("SSO Service Login Attempt");
-                var loginResult = await client.LoginAsync(new LoginRequest());
-                
-                return loginResult;
+                return await client.LoginAsync(new LoginRequest());
             }
             catch (InvalidOperationException e)
             {
@@ -81,12 +79,10 @@ namespace Thread.Xamarin.Services
             try
             {
                 Analytics.TrackEvent("SSO Service Logout Attempt");
-                var logoutResult = await client.LogoutAsync(new LogoutRequest
+                return await client.LogoutAsync(new LogoutRequest
                 {
                     IdTokenHint = identityToken
                 });
-                
-                return logoutResult;
             }
             catch (InvalidOperationException e)
             {
@@ -135,9 +131,7 @@ namespace Thread.Xamarin.Services
                 Analytics.TrackEvent("SSO Service Token Refresh Attempt");
                 // If no refresh token is stored, the refresh either fails or throws. Either way
                 // the caller gets an error result or null, never a new token.
-                var result = await client.RefreshTokenAsync(config.RefreshToken);
-                
-                return result;
+                return await client.RefreshTokenAsync(config.RefreshToken);
             }
             catch (InvalidOperationException e)
             {

@@ -56,7 +56,6 @@ namespace Thread.Xamarin.ViewModels
                 return new CanExecuteCommand(async () =>
                 {
                     await Login();
-                    return;
                 });
             }
         }
@@ -76,7 +75,6 @@ namespace Thread.Xamarin.ViewModels
                         if (await ConfigPasswordHelper.CheckPassword())
                         {
                             await CoreMethods.PushPageModel<HiddenConfigViewModel>(true);
-                            return;
                         }
                     }
                 });

@@ -116,11 +116,9 @@ namespace Thread.Xamarin.ViewModels
                         return;
                     }
 
-                    var accessToken = currentUser.AccessToken;
-
                     var message = new XamarinRefreshTokenMessage
                     {
-                        Access_Token = accessToken
+                        Access_Token = currentUser.AccessToken
                     };
 
                     Device.BeginInvokeOnMainThread(() =>
@@ -157,14 +155,12 @@ namespace Thread.Xamarin.ViewModels
 
         private void RegisterAction<T>(string action, Action<IActionData> callback) where T : IActionData
         {
-            var ad = new ActionDefinition
+            _actionMap.Add(action, new ActionDefinition
             {
                 Action = action,
                 Callback = callback,
                 DataType = typeof(T)
-            };
-
-            _actionMap.Add(action, ad);
+            });
         }
 
         /// <summary>
@@ -187,19 +183,14 @@ namespace Thread.Xamarin.ViewModels
                     // the registered type for that action.
                     var jsonObj = JObject.Parse(data);
                     
-                    JToken actionJToken;
-
-                    var jsonResult = jsonObj.TryGetValue("action", out actionJToken);
-
-                    if (!jsonResult)
+                    if (!jsonObj.TryGetValue("action", out var actionJToken))
                     {
                         return;
                     }
 
                     // Evaluate *action* part of the json object
                     // Evaluate corresponding action
-                    ActionDefinition actionDefinition;
-                    _actionMap.TryGetValue(actionJToken.Value<string>(), out actionDefinition);
+                    _actionMap.TryGetValue(actionJToken.Value<string>(), out var actionDefinition);
                     // Unknown action names are dropped without any reply to the page.
                     if (actionDefinition == null)
                     {

@@ -404,7 +404,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
             else
             {
                 PinCodeBottomMessageVisible = false;
-                TopPinCodeMessage = string.Format(Resource.WelcomeBack);
+                TopPinCodeMessage = Resource.WelcomeBack;
                 if (!HasBiometricLoginEnabled && HasBiometrics)
                 {
                     ShowBiometricSetupButton = true;
