@@ -103,11 +103,11 @@ namespace Thread.Xamarin.Pages
                 _appUrl = ConfigUrlHelper.DefaultUrl;
             }
 
-            var uwvs = webViewElement.Source as UrlWebViewSource;
+            var urlSource = webViewElement.Source as UrlWebViewSource;
 
             // A page already showing the app URL or about:blank is left alone, so an intentional
             // about:blank redirect survives the page reappearing.
-            if (uwvs == null || (uwvs.Url != _appUrl && uwvs.Url != "about:blank"))
+            if (urlSource == null || (urlSource.Url != _appUrl && urlSource.Url != "about:blank"))
             {
                 webViewElement.Source = _appUrl;
                 (BindingContext as MainViewModel).Environment = ConfigUrlHelper.PwaUrls
@@ -164,13 +164,13 @@ namespace Thread.Xamarin.Pages
         {
             // With no URL yet, "/" is not an absolute URI, so the Uri constructor throws here.
             var uri = new Uri(_currentUrl ?? "/");
-            var url = uri.AbsolutePath.Split('/');
+            var pathSegments = uri.AbsolutePath.Split('/');
 
             if ((uri.AbsolutePath == "/signin-callback.html")
                 || (uri.AbsolutePath == "/people")
                 || (uri.AbsolutePath == "/account/login")
                 || (uri.AbsolutePath == "/login")
-                || (url.Length == 3 && url[0] == "" && url[1] == "data"))
+                || (pathSegments.Length == 3 && pathSegments[0] == "" && pathSegments[1] == "data"))
             {
                 var config = new ConfirmConfig();
                 config.SetMessage("Are you sure you want to exit Thread?");

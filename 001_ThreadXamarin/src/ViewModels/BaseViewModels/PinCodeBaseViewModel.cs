@@ -291,7 +291,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
         }
 
         private UserModel _currentUserModel;
-        protected UserModel _userModel
+        protected UserModel CurrentUserModel
         {
             get => _currentUserModel;
             set
@@ -384,8 +384,8 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
 
             // Assumes a last logged-in user exists; a null result would throw on the PinCode read
             // below.
-            _userModel = await _userManager.GetLastLoggedInUser();
-            VerifyPinCode = _userModel.PinCode;
+            CurrentUserModel = await _userManager.GetLastLoggedInUser();
+            VerifyPinCode = CurrentUserModel.PinCode;
             // An empty or whitespace stored PIN means the user has never set one, which switches
             // the page into setup mode.
             IsFirstLogin = string.IsNullOrWhiteSpace(VerifyPinCode);
@@ -451,7 +451,7 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
 
             // The cache viewer button appears only when a current environment name is configured.
             ShowCacheDataButton = String.IsNullOrEmpty(ConfigUrlHelper.GetCurrentEnvironment()) == false;
-            AvatarImageSource = _userManager.GetUserAvatar(_userModel);
+            AvatarImageSource = _userManager.GetUserAvatar(CurrentUserModel);
         }
 
         /// <summary>
@@ -511,12 +511,12 @@ namespace Thread.Xamarin.ViewModels.BaseViewModels
                 Analytics.TrackEvent("Incorrect Pin Entered");
                 await _userManager.IncrementIncorrectPinAttempt();
                 // The user is reloaded so PinCodeAttempts reflects the increment just stored.
-                _userModel = await _userManager.GetLastLoggedInUser();
+                CurrentUserModel = await _userManager.GetLastLoggedInUser();
                 PinCodeClearCommand.Execute(null);
 
                 // Example: after the third wrong PIN, 5 - 3 = 2 attempts remain; at 5 or more the
                 // result is zero or negative and the user is logged out.
-                int attemptsRemaining = MAX_INCORRECT_PIN_ATTEMPTS - _userModel.PinCodeAttempts;
+                int attemptsRemaining = MAX_INCORRECT_PIN_ATTEMPTS - CurrentUserModel.PinCodeAttempts;
                 if (attemptsRemaining <= 0)
                 {
                     await CoreMethods.DisplayAlert(Resource.IncorrectPinMaximumAttemptsAlertTitle,

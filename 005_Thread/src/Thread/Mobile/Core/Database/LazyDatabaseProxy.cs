@@ -34,7 +34,7 @@ namespace Thread.Mobile.Core.Database
             }
             catch (SQLiteException)
             {
-                // We could fail to open s the database if there is corrupted data
+                // We could fail to open the database if there is corrupted data
                 // or is unreadable for many reasons. In this case the best is to 
                 // wipe it and start again.
                 var filePath = Constants.DatabasePath;
