@@ -4,7 +4,7 @@
 # Env: SERVERS_CERT_PEM (certificate file, default /tmp/thread-servers/cert.pem), TOKEN_LIFETIME_SECONDS (passed on).
 set -u
 stubs="$(cd "$(dirname "$0")" && pwd)"
-config="$stubs/../001_ThreadXamarin/src/Helpers/ConfigUrlHelper.cs"
+config="$stubs/../Thread.Xamarin/src/Helpers/ConfigUrlHelper.cs"
 export SERVERS_CERT_PEM="${SERVERS_CERT_PEM:-/tmp/thread-servers/cert.pem}"
 out="$stubs/Servers/bin/with-servers"
 log="$out/servers.log"
