@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 using Thread.Xamarin.Helpers;
 using Thread.Xamarin.ViewModels;
@@ -85,7 +86,7 @@ namespace Thread.Xamarin.Pages
         {
             // Waits 250 ms, without blocking the calling (main) thread, before the web view is
             // resized to the page's new size.
-            await System.Threading.Tasks.Task.Delay(250);
+            await Task.Delay(250);
             Device.BeginInvokeOnMainThread(() =>
             {
                 webViewElement.HeightRequest = Height;

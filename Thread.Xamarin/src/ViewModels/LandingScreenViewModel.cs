@@ -51,8 +51,8 @@ namespace Thread.Xamarin.ViewModels
         {
             get
             {
-                // A new command is created on each get, so nothing prevents overlapping login
-                // attempts from repeated taps.
+                // A new command is created on each get; the tap binding reads it once, and that
+                // command drops taps while a login it started is still running.
                 return new CanExecuteCommand(async () =>
                 {
                     await Login();
